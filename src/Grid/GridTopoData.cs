@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using LANNOLOR.Flooding.Interface.DataModule;
+using LANNOLOR.PFS;
+using GeoAPI.Geometries;
+using GisSharpBlog.NetTopologySuite.Geometries;
+
+namespace LANNOLOR.Flooding.DataModule.Grid
+{
+    /// <summary>
+    /// Grid built from four lookup arrays as corner points, cell centres, work area and grid lines,
+    /// and written as a MESH section with nodes at cell centres.
+    /// </summary>
+    public class GridTopoData : IGridTopoData
+    {
+        private const int MaxNNodesInFile = 500000;
+
+        private const int MaxNElementsInFile = 500000;
+
+        private const int MaxNSegmentsInFile = 500000;
+
+        public bool IsEmpty
+        {
+            get { return XYCoordinates == null || XYCoordinates.Length == 0; }
+        }
+
+        public IPoint[] WorkArea { get; private set; }
+
+        public int? CoarseFineRatio { get; private set; }
+
+        public Position2D[] XYCoordinates { get; private set; }
+
+        public float[] BathymetryValues { get; private set; }
+
+        public Position2D[] CellCenterPoints { get; private set; }
+
+        public IList<ILineString> HorizantalLines { get; private set; }
+
+        public IList<ILineString> VerticalLines { get; private set; }
+
+        public float BathyMaxValue { get; set; }
+
+        public float BathyMinValue { get; set; }
+
+        /// <summary>
+        /// Averages each ratio by ratio block of fine cells into one coarse value. The fine row
+        /// width is VerticalLines.Count - 1 cells. Example: 4 by 4 cells with ratio 2 give 16 / 4 =
+        /// 4 values, each the mean of 4 cells. When the counts are not multiples of ratio, integer
+        /// division drops the remainder cells. A ratio of zero throws.
+        /// </summary>
+        public float[] GetCoraseBathymetryValues(int ratio)
+        {
+            int originalNx = VerticalLines.Count - 1;
+            int coarseNx = originalNx / ratio;
+
+            int count = BathymetryValues.Length / (ratio * ratio);
+            float[] coarseBathymetryValues = new float[count];
+
+            for (int i = 0; i < count; i++)
+            {
+                // Block row index times ratio gives the first fine row of the block.
+                int xIndex = (i / coarseNx) * ratio;
+
+                // Column within the coarse row times ratio gives the first fine column of the
+                // block.
+                int yInex = (i % coarseNx) * ratio;
+
+                // the first elemenets of the block
+                int value = xIndex * originalNx + yInex;
+
+                float average = 0;
+
+                for (int j = 0; j < ratio; j++)
+                {
+                    for (int k = 0; k < ratio; k++)
+                    {
+                        int curPosition = value + k;
+
+                        average += BathymetryValues[curPosition];
+                    }
+
+                    // Moves one fine row down to the next line of the block.
+                    value = value + originalNx;
+                }
+
+                average = average / (ratio * ratio);
+
+                coarseBathymetryValues[i] = average;
+            }
+
+            return coarseBathymetryValues;
+        }
+
+        /// <summary>
+        /// Corner point (i, j) is the sum of an i term and a j term for each axis, so the lookups
+        /// act as the row and column offset vectors of a possibly rotated or skewed grid. Each axis
+        /// needs at least two entries. With fewer, the cell arrays are empty or negative in size
+        /// and the corner indexing fails.
+        /// </summary>
+        public void UpdateGridTopoData(double[] XiLookup, double[] XjLookup, double[] YiLookup, double[] YjLookup, int? coarseFineRatio)
+        {
+            CoarseFineRatio = coarseFineRatio;
+
+            int nx = XiLookup.Length;
+            int ny = XjLookup.Length;
+
+            // Corners are stored row by row, with i varying fastest, so (i, j) is at j * nx + i.
+            XYCoordinates = new Position2D[nx * ny];
+            CellCenterPoints = new Position2D[(nx - 1) * (ny - 1)];
+            // Bed levels are only sized here. They hold zeros until they are filled elsewhere.
+            BathymetryValues = new float[(nx - 1) * (ny - 1)];
+
+            int count = 0;
+            for (int j = 0; j < ny; j++)
+            {
+                for (int i = 0; i < nx; i++)
+                {
+                    XYCoordinates[count].X = XiLookup[i] + XjLookup[j];
+                    XYCoordinates[count].Y = YiLookup[i] + YjLookup[j];
+                    count++;
+                }
+            }
+
+            count = 0;
+            for (int j = 0; j < ny - 1; j++)
+            {
+                for (int i = 0; i < nx - 1; i++)
+                {
+                    int currentPosition = j * nx + i;
+
+                    // Opposite corner (i + 1, j + 1). The centre is the midpoint of the cell
+                    // diagonal, which is exact for parallelogram cells.
+                    int nextPosition = (j + 1) * nx + i + 1;
+
+                    CellCenterPoints[count].X = (XYCoordinates[currentPosition].X + XYCoordinates[nextPosition].X) / 2;
+
+                    CellCenterPoints[count].Y = (XYCoordinates[currentPosition].Y + XYCoordinates[nextPosition].Y) / 2;
+
+                    count++;
+                }
+            }
+
+            #region Update the bounding box
+
+            int xCount = XYCoordinates.Length;
+
+            int singleRowCount = XYCoordinates.Length;
+
+            // Corners in ring order: first corner, end of first row, last corner, start of last
+            // row.
+            WorkArea = new IPoint[4];
+
+            WorkArea[0] = new Point(XYCoordinates[0].X, XYCoordinates[0].Y);
+
+            WorkArea[1] = new Point(XYCoordinates[nx - 1].X, XYCoordinates[nx - 1].Y);
+
+            WorkArea[2] = new Point(XYCoordinates[xCount - 1].X, XYCoordinates[xCount - 1].Y);
+
+            WorkArea[3] = new Point(XYCoordinates[xCount - nx].X, XYCoordinates[xCount - nx].Y);
+
+            // One line per column of corners, running from the first row to the last row.
+            VerticalLines = new List<ILineString>(nx);
+            for (int j = 0; j < nx; j++)
+            {
+                double x1 = XYCoordinates[j].X;
+                double y1 = XYCoordinates[j].Y;
+
+                double x2 = XYCoordinates[xCount - nx + j].X;
+                double y2 = XYCoordinates[singleRowCount - nx + j].Y;
+
+                VerticalLines.Add(new LineString(new ICoordinate[] { new Coordinate(x1, y1), new Coordinate(x2, y2) }));
+            }
+
+            // One line per row of corners, running from its first point to its last point.
+            HorizantalLines = new List<ILineString>(ny);
+            for (int i = 0; i < ny; i++)
+            {
+                double x1 = XYCoordinates[i * nx].X;
+                double y1 = XYCoordinates[i * nx].Y;
+
+                double x2 = XYCoordinates[i * nx + nx - 1].X;
+                double y2 = XYCoordinates[i * nx + nx - 1].Y;
+
+                HorizantalLines.Add(new LineString(new ICoordinate[] { new Coordinate(x1, y1), new Coordinate(x2, y2) }));
+            }
+
+            #endregion
+        }
+
+        /// <summary>
+        /// Writes the MESH section through the PFS handle. It must run after UpdateGridTopoData,
+        /// because CellCenterPoints is read without a null check.
+        /// </summary>
+        public void ToString(IntPtr hFile)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            // An empty grid still writes a MESH section, with zero counts under different keyword
+            // names.
+            if (CellCenterPoints.Length == 0)
+            {
+                PFSDllWrapper.pfsAddSection(hFile, "MESH");
+                PFSDllWrapper.pfsAddKeyword(hFile, "Data", new object[] { 0 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Nodes", new object[] { 0 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Node_Count", new object[] { 500000 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Elements", new object[] { 0 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Element_Count", new object[] { 500000 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Segments", new object[] { 0 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Segment_Count", new object[] { 500000 });
+                PFSDllWrapper.pfsEndSection(hFile);
+
+                return;
+            }
+
+            int numberOfNode = CellCenterPoints.Length;
+            // Elements join the cell-centre nodes, so there is one fewer in each direction than
+            // there are cells. For example, 5 vertical lines give 4 cells across and 3 elements
+            // across.
+            int numberOfElement = (VerticalLines.Count - 2) * (HorizantalLines.Count - 2);
+            PFSDllWrapper.pfsAddSection(hFile, "MESH");
+            PFSDllWrapper.pfsAddKeyword(hFile, "Node_Count", new object[] { numberOfNode });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Node_Count", new object[] { 500000 });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Element_Count", new object[] { numberOfElement });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Element_Count", new object[] { 500000 });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Segment_Count", new object[] { 0 });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Segment_Count", new object[] { 500000 });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Tri_Point_Count", new object[] { numberOfNode });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Tri_Element_Count", new object[] { numberOfNode });
+
+            int count = 0;
+            int currentArrayName = 0;
+            int currentRead = 0;
+            CultureInfo CI = CultureInfo.InvariantCulture;
+
+            count = 0;
+            for (; count < numberOfNode; count++)
+            {
+                Position2D item = CellCenterPoints[count];
+                // Each node is written as index, x, y and two zeros, formatted with the invariant
+                // culture so the decimal separator is always a point.
+                sb.AppendFormat(CI, "{0} {1} {2} {3} {4} ", count, item.X, item.Y, 0, 0);
+                currentRead++;
+                // Text is split into keywords Nodes_1, Nodes_2 and so on every 500000 entries, and
+                // the final partial group is flushed at the last node.
+                if (currentRead == 500000 || count == numberOfNode - 1)
+                {
+                    currentArrayName++;
+                    string keyword = string.Format("Nodes_{0}", currentArrayName);
+                    PFSDllWrapper.pfsAddKeyword(hFile, keyword, new object[] { sb.ToString() });
+                    sb.Clear();
+                    currentRead = 0;
+                }
+            }
+
+            count = 0;
+            currentArrayName = 0;
+            currentRead = 0;
+
+            int numberOfColumn = VerticalLines.Count - 2;
+            int numberOfRow = HorizantalLines.Count - 2;
+            for (int j = 0; j < numberOfRow; j++)
+            {
+                for (int i = 0; i < numberOfColumn; i++)
+                {
+                    // Each element record is 4, the index, four node indices, the index again, and
+                    // -1.
+                    sb.Append(4 + " " + count + " ");
+
+                    // Node indices are built as i * numberOfColumn + j, using the element column
+                    // count as the row stride.
+                    int currentP = i * numberOfColumn + j;
+                    sb.Append(currentP + " ");
+
+                    int nextP = i * numberOfColumn + j + 1;
+                    sb.Append(nextP + " ");
+
+                    int TriangleP = (i + 1) * numberOfColumn + (j + 1);
+                    sb.Append(TriangleP + " ");
+
+                    int TriangleP2 = (i + 1) * numberOfColumn + j;
+                    sb.Append(TriangleP2 + " ");
+                    sb.Append(count + " " + (-1) + " ");
+
+                    currentRead ++;
+                    // Elements are chunked into Elements_N keywords in the same way as the nodes.
+                    // The final flush depends on count reaching numberOfElement - 1.
+                    if (currentRead == 500000 || count == numberOfElement - 1)
+                    {
+                        currentArrayName++;
+                        string keyword = string.Format("Elements_{0}", currentArrayName);
+                        PFSDllWrapper.pfsAddKeyword(hFile, keyword, new object[] { sb.ToString() });
+                        sb.Clear();
+                        currentRead = 0;
+                    }
+
+                    count ++;
+                }
+            }
+
+            PFSDllWrapper.pfsEndSection(hFile);
+        }
+    }
+}
