@@ -17,9 +17,9 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
         /// </summary>
         public M21FMResultSpec()
         {
-            Result2DMapList = new Result2DFMMapList();
-            Result2DTimeSeriesList = new Result2DFMTimeSeriesList();
-            Result2DDischargeList = new Result2DFMDischargeList();
+            Result2DMapList = new Result2DFMMapList(null);
+            Result2DTimeSeriesList = new Result2DFMTimeSeriesList(null);
+            Result2DDischargeList = new Result2DFMDischargeList(null);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
     public class Result2DFMDischargeList : SimpleList<IResult2DFMDischarge>
     {
         public  Result2DFMDischargeList(INotificationDelegator parent)
-            : base(parent)
+            : base(parent, null)
         {
         }
         public override IResult2DFMDischarge CreateItemObj(string id = null)

@@ -9,7 +9,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
     public class Result2DFMMapList : SimpleList<IResult2DFMMap>
     {
         public Result2DFMMapList(INotificationDelegator parent)
-            : base(parent)
+            : base(parent, null)
         {
 
         }

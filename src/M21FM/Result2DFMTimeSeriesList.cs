@@ -10,7 +10,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
     public class Result2DFMTimeSeriesList : SimpleList<IResult2DFMTimeSeries>
     {
         public Result2DFMTimeSeriesList(INotificationDelegator parent)
-            : base(parent)
+            : base(parent, null)
         {
 
         }

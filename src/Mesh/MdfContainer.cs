@@ -3,7 +3,6 @@ using LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData;
 using LANNOLOR.Flooding.DataModule.Mesh.MeshEditingData;
 using LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData;
 using LANNOLOR.Flooding.Interface.DataModule;
-using LANNOLOR.Generic.MikeZero.DFS.mesh;
 
 namespace LANNOLOR.Flooding.DataModule.Mesh
 {
@@ -104,11 +103,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh
             }
         }
 
-        /// <summary>
-        /// Private and not read anywhere in this class, so the object is only created if some
-        /// member calls this getter.
-        /// </summary>
-        private ITriangleSmoothingOption TriangleSmoothingOption
+        public ITriangleSmoothingOption TriangleSmoothingOption
         {
             get
             {
@@ -118,7 +113,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh
             }
         }
 
-        private ITriangleAreaRefinmentOption TriangleAreaRefinmentOption
+        public ITriangleAreaRefinmentOption TriangleAreaRefinmentOption
         {
             get
             {
@@ -128,7 +123,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh
             }
         }
 
-        private IMeshEditingOption MeshEditingOption
+        public IMeshEditingOption MeshEditingOption
         {
             get
             {
