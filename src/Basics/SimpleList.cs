@@ -615,7 +615,7 @@ namespace LANNOLOR.Flooding.DataModule.Basics
                     continue;
                 }
 
-                if (!validatable.ValidateData())
+                if (validatable.ValidateData())
                 {
                     result = false;
                 }

@@ -24,9 +24,9 @@ namespace LANNOLOR.Flooding.DataModule.Couplings
             // from that list's running counter.
             _name = ((SimpleList<ICoupling>)parent).CreateUniqueName("Coupling_");
 
-            // The location list gets the coupling's parent, not the coupling, so location changes
-            // go straight to the coupling list, while the coupling is used as the refresh root.
-            LocationList = new Location2DList(parent, this);
+            // The location list reports to the coupling, which passes its changes on as changes
+            // of this coupling; the coupling is also the refresh root.
+            LocationList = new Location2DList(this, this);
             Lateral = new LateralLinkage();
         }
 
@@ -70,12 +70,8 @@ namespace LANNOLOR.Flooding.DataModule.Couplings
 
         public void FireDataContentChanged(object sender, FloodingDataChangedEventArgs args)
         {
-            // Changes raised by anyone other than this coupling are ignored instead of being
-            // passed upward.
-            if (ReferenceEquals(sender, this))
-            {
-                Parent.FireDataContentChanged(this, args);
-            }
+            // Changes of the location list go upward as changes of this coupling too.
+            Parent.FireDataContentChanged(this, args);
         }
     }
 }

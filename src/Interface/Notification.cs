@@ -98,8 +98,8 @@ namespace LANNOLOR.Flooding.Interface.DataModule
     }
 
     /// <summary>
-    /// ValidateData returns true when errors were found; ValidationErrors maps the object id to
-    /// its errors by property.
+    /// An item's ValidateData returns true when it found errors, a list's when none of its items
+    /// has any; ValidationErrors maps an item id to its errors by property.
     /// </summary>
     public interface IValidatable
     {

@@ -388,7 +388,7 @@ namespace LANNOLOR.Flooding.DataModule.M21
 
             foreach (var boundary in Values)
             {
-                if (!boundary.ValidateData())
+                if (boundary.ValidateData())
                 {
                     boundaryListValid = false;
                 }

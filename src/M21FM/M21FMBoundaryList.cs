@@ -56,7 +56,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
             // No early exit, so every boundary gets validated even after one fails.
             foreach (var m21FMBnd in Values)
             {
-                if (!m21FMBnd.ValidateData())
+                if (m21FMBnd.ValidateData())
                 {
                     result = false;
                 }

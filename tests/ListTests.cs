@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+using LANNOLOR.Flooding.DataModule.M21;
+using LANNOLOR.Flooding.Interface.DataModule;
+using Xunit;
+using UMan = LANNOLOR.UndoRedoManager.UndoRedoManager;
+
+namespace LANNOLOR.Flooding.DataModule.Tests
+{
+    public class ListTests
+    {
+        [Fact]
+        public void SimpleListEditsAreUndone()
+        {
+            var list = new Location2DList(null, null);
+            var actions = new List<FloodingDataChangedAction>();
+            list.ListDataChanged += (sender, e) => actions.Add(e.Action);
+            ILocation2D a = list.AddNew();
+            ILocation2D b = list.AddNew();
+            ILocation2D c = list.AddNew();
+
+            list.Remove(b.Id);
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { a, c, b }, list.ToList());
+
+            list.MoveUp(2);
+            list.MoveDown(0);
+            Assert.Equal(new[] { b, a, c }, list.ToList());
+
+            list.Assign(new List<ILocation2D> { c });
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { b, a, c }, list.ToList());
+
+            list.Clear();
+            Assert.Equal(0, list.Count);
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { b, a, c }, list.ToList());
+            UMan.Instance().Redo();
+            Assert.Equal(0, list.Count);
+
+            list.Restore(new List<ILocation2D> { a });
+            UMan.Instance().Undo();
+            Assert.Equal(0, list.Count);
+
+            Assert.Equal(new[] { FloodingDataChangedAction.Add, FloodingDataChangedAction.Add, FloodingDataChangedAction.Add, FloodingDataChangedAction.Remove, FloodingDataChangedAction.MoveUp, FloodingDataChangedAction.MoveDown, FloodingDataChangedAction.ModificationOfEntireInstance, FloodingDataChangedAction.ModificationOfEntireInstance, FloodingDataChangedAction.ModificationOfEntireInstance }, actions);
+        }
+
+        [Fact]
+        public void AddIsUndoneAndRedone()
+        {
+            var list = new Location2DList(null, null);
+            ILocation2D item = list.AddNew();
+
+            UMan.Instance().Undo();
+            Assert.False(list.Contains(item.Id));
+            UMan.Instance().Redo();
+            Assert.Equal(0, list.GetIndexOf(item.Id));
+        }
+
+        [Fact]
+        public void DefaultNamesSkipNamesInUse()
+        {
+            var list = new Location2DList(null, null);
+            ILocation2D first = list.AddNew();
+            list.AddNew();
+            first.Name = "Location_2";
+
+            Assert.Equal("Location_3", list.AddNew().Name);
+            Assert.False(list.IsUniqueName("Location_1"));
+            Assert.True(list.IsUniqueName("location_1"));
+        }
+
+        [Fact]
+        public void ItemChangeIsWrappedWithTheItemId()
+        {
+            var list = new Location2DList(null, null);
+            ILocation2D item = list.AddNew();
+            FloodingDataChangedEventArgs notice = null;
+            list.ListDataChanged += (sender, e) => notice = e;
+
+            item.X = 3;
+
+            Assert.Equal(FloodingDataChangedAction.Changed, notice.Action);
+            Assert.Equal(item.Id, notice.PropertyName);
+            Assert.Equal("X", notice.InnerArgs.PropertyName);
+        }
+
+        [Fact]
+        public void ValidationErrorsListOnlyItemsWithErrors()
+        {
+            var list = new Result2DMapList(null, null);
+            IResult2DMap valid = list.AddNew();
+            IResult2DMap invalid = list.AddNew();
+            valid.FilePath = "map.dfs2";
+            invalid.FilePath = "map2.dfs2";
+            invalid.Frequency = 0;
+
+            Assert.False(list.ValidateData());
+            Assert.Equal(new[] { invalid.Id }, list.ValidationErrors.Keys);
+            Assert.Equal(new[] { "Frequency" }, list.ValidationErrors[invalid.Id].Keys);
+
+            invalid.Frequency = 2;
+            Assert.True(list.ValidateData());
+        }
+
+        [Fact]
+        public void SimpleValueListEditsAreUndoneAndReported()
+        {
+            var maps = new Result2DMapList(null, null);
+            IResult2DMap map = maps.AddNew();
+            var notices = new List<FloodingDataChangedEventArgs>();
+            maps.ListDataChanged += (sender, e) => notices.Add(e);
+            ISimpleValueList<int> itemTypes = map.ItemTypes;
+
+            itemTypes.Add(3);
+            itemTypes.Add(5);
+            itemTypes.Remove(3);
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { 5, 3 }, itemTypes.ToList());
+
+            itemTypes.Assign(new[] { 9 });
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { 5, 3 }, itemTypes.ToList());
+
+            itemTypes.Clear();
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { 5, 3 }, itemTypes.ToList());
+
+            itemTypes.Restore(new List<int> { 1 });
+            UMan.Instance().Undo();
+            Assert.Equal(0, itemTypes.Count);
+
+            Assert.Equal(6, notices.Count);
+            Assert.Equal("ItemTypes", notices[0].InnerArgs.PropertyName);
+            Assert.Equal(FloodingDataChangedAction.Add, notices[0].InnerArgs.InnerArgs.Action);
+        }
+    }
+}
