@@ -268,18 +268,18 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                     // -1.
                     sb.Append(4 + " " + count + " ");
 
-                    // Node indices are built as i * numberOfColumn + j, using the element column
-                    // count as the row stride.
-                    int currentP = i * numberOfColumn + j;
+                    // Cell-centre nodes are numbered row by row, numberOfColumn + 1 to a row, so
+                    // element (j, i) joins nodes (j, i), (j, i + 1), (j + 1, i + 1) and (j + 1, i).
+                    int currentP = j * (numberOfColumn + 1) + i;
                     sb.Append(currentP + " ");
 
-                    int nextP = i * numberOfColumn + j + 1;
+                    int nextP = j * (numberOfColumn + 1) + i + 1;
                     sb.Append(nextP + " ");
 
-                    int TriangleP = (i + 1) * numberOfColumn + (j + 1);
+                    int TriangleP = (j + 1) * (numberOfColumn + 1) + (i + 1);
                     sb.Append(TriangleP + " ");
 
-                    int TriangleP2 = (i + 1) * numberOfColumn + j;
+                    int TriangleP2 = (j + 1) * (numberOfColumn + 1) + i;
                     sb.Append(TriangleP2 + " ");
                     sb.Append(count + " " + (-1) + " ");
 
