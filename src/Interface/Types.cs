@@ -10,8 +10,8 @@ namespace LANNOLOR.Flooding.Interface.DataModule
     }
 
     /// <summary>
-    /// Boundary types: Constant, Type3, Source, AdvancedSource and Weir for the rectangular-grid
-    /// model, the others for the flexible-mesh model.
+    /// Boundary types. The flexible-mesh model names the first five as Total, Specific,
+    /// PointSource, Interval and QH, and has the others besides.
     /// </summary>
     public enum Boundary2DType
     {
@@ -20,11 +20,11 @@ namespace LANNOLOR.Flooding.Interface.DataModule
         Source,
         AdvancedSource,
         Weir,
-        Total,
-        Specific,
-        PointSource,
-        Interval,
-        QH,
+        Total = Constant,
+        Specific = Type3,
+        PointSource = Source,
+        Interval = AdvancedSource,
+        QH = Weir,
         ClosedType,
         HorizontalClosedBoundary,
         MDU,

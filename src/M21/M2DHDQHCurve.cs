@@ -13,7 +13,7 @@ namespace LANNOLOR.Flooding.DataModule.M21
 
     /// <summary>
     /// Data model for a discharge–water-level curve. QHType picks how points are exported: Table
-    /// writes H, any other type writes Q plus ReferenceValue.
+    /// writes Q, any other type writes Q plus ReferenceValue.
     /// </summary>
     [TypeConverter(typeof (UneditableExpandConvertor))]
     public class M2DHDQHCurve : IM2DHDQHCurve, INotificationDelegator
@@ -176,9 +176,9 @@ namespace LANNOLOR.Flooding.DataModule.M21
             IDfsFile dfsfile = dfsBuilder.GetFile();
             for(int k = 0; k < QHList.Count; k++)
             {
-                // Table exports the H value itself. Other types export Q offset by ReferenceValue.
+                // Table exports Q itself. Other types export Q offset by ReferenceValue.
                 double value = _qhType == QHRelationType.Table
-                                   ? QHList[k].H
+                                   ? QHList[k].Q
                                    : QHList[k].Q + _referenceValue;
                 dfsfile.WriteItemTimeStepNext(QHList[k].H, new[] {(float) value});
             }
