@@ -55,11 +55,18 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
         }
 
         /// <summary>
-        /// Always returns zero; no area is computed here.
+        /// The area of the polygon that the nodes span, in either winding order.
         /// </summary>
         public double GetArea()
         {
-            return 0.0d;
+            double twiceArea = 0.0d;
+            for (int i = 0; i < _nodes.Length; i++)
+            {
+                IMeshNode node = _nodes[i];
+                IMeshNode next = _nodes[(i + 1) % _nodes.Length];
+                twiceArea += node.X * next.Y - next.X * node.Y;
+            }
+            return System.Math.Abs(twiceArea) / 2;
         }
     }
 }

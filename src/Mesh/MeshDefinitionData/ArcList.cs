@@ -514,8 +514,8 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
 
       for (int i = 0; i < listCount; i++)
       {
-        // The stored position is read only to advance past it; arcs get new GUID ids, not their
-        // old keys.
+        // The stored position is read only to advance past it; each arc gets a new id and is
+        // stored under it.
         int index = int.Parse(tempSegs[startIndex++]);
         int firstIndex = int.Parse(tempSegs[startIndex++]);
         int lastIndex = int.Parse(tempSegs[startIndex++]);
@@ -523,7 +523,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
         Arc arc = new Arc();
         // The arc is stored before its points are set, and nothing is pushed to the undo stack or
         // announced while reading.
-        Add(Guid.NewGuid().ToString(), arc);
+        Add(arc.Id, arc);
         // Indices refer to the order of ArcPointList keys, so the point list must be loaded in the
         // same order it had when written.
         var points = ArcPointList.Keys.ToList();

@@ -189,9 +189,10 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
             foreach (var item in this)
             {
                 var value = item.Value;
-                // idx is never incremented, so every record carries index 0. FromString reads that
-                // field but does not use it.
-                buffer.Append(string.Format(" {0} {1:G20} {2:G20} {3:G20} {4} {5}", idx, value.X, value.Y, value.Z, value.A, Convert.ToInt32(value.IsNode)));
+                // Points are numbered by position as Save does, so ArcList.ToString can refer to
+                // them by Index. FromString reads that field but does not use it.
+                value.Index = idx++;
+                buffer.Append(string.Format(" {0} {1:G20} {2:G20} {3:G20} {4} {5}", value.Index, value.X, value.Y, value.Z, value.A, Convert.ToInt32(value.IsNode)));
             }
             return buffer.ToString();
         }
@@ -207,12 +208,9 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
                 var count = int.Parse(arr[0]);
                 for (var j = 0; j < count; j++)
                 {
-                    // Each new point is added while still at (0,0). It takes its coordinates only
-                    // after it is already a key, which changes its hash while it sits in the
-                    // dictionary. A second point then collides with the first one's old key and
-                    // throws.
+                    // Each point takes its coordinates before it is added, because the list is keyed
+                    // by position.
                     IArcPoint point = new ArcPoint();
-                    Add(point, point);
                     var id = int.Parse(arr[j * 6 + 1]);
                     point.X = double.Parse(arr[j * 6 + 2]);
                     point.Y = double.Parse(arr[j * 6 + 3]);
@@ -220,6 +218,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
                     point.Z = Single.Parse(arr[j * 6 + 4]);
                     point.A = int.Parse(arr[j * 6 + 5]);
                     point.IsNode = Convert.ToBoolean(int.Parse(arr[j * 6 + 6]));
+                    Add(point, point);
                 }
             }
         }

@@ -160,7 +160,8 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
                 BoundaryMethod = PFSDllWrapper.pfsGetKeywordParam<BoundaryMethodEnum>(hSection, "BoundaryMethod", 1, 1, BoundaryMethod);
             }
 
-            hSection = PFSDllWrapper.pfsSectionByNameNum(hTarget, "NATURAL_NEIGHBOUR_OPTION", 1);
+            // NATURAL_NEIGHBOUR_OPTION is nested inside INTERPOLATION_OPTION, where Save writes it.
+            hSection = hSection == IntPtr.Zero ? IntPtr.Zero : PFSDllWrapper.pfsSectionByNameNum(hSection, "NATURAL_NEIGHBOUR_OPTION", 1);
             if (hSection != IntPtr.Zero)
             {
                 // This falls back to 0, not the current value, so a missing keyword turns

@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using LANNOLOR.Projections;
 
 
 namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
 {
     /// <summary>
-    /// file for scatters/xyz data
+    /// file for scatters/xyz data: "x y z" lines, kept in memory as points
     /// </summary>
     public class XYZFile : ScatterDataFile
     {
@@ -13,6 +18,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
         private string m_csSourceProjection;
         private string m_csErrorMessage;
         private string m_csPath;
+        private readonly List<double[]> m_Points = new List<double[]>();
 
         #endregion
 
@@ -74,33 +80,149 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
         }
 
        
+        /// <summary>
+        /// Checks that every line of the file is a point, without keeping the points.
+        /// </summary>
         public override bool ReadHeader(String path)
         {
-            throw new NotImplementedException();
+            return Read(path, new List<double[]>());
         }
 
+        /// <summary>
+        /// Reads the points of the file in place of those in memory, which keep the file's
+        /// projection.
+        /// </summary>
         public override bool ReadData(String path)
         {
-            throw new NotImplementedException();
+            var points = new List<double[]>();
+            if (!Read(path, points))
+            {
+                return false;
+            }
+
+            m_Points.Clear();
+            m_Points.AddRange(points);
+            m_csProjection = m_csSourceProjection;
+            return true;
         }
 
+        /// <summary>
+        /// Reads "x y z" lines; on a missing file or a line that is no point, returns false and
+        /// keeps the reason for GetErrorMsg.
+        /// </summary>
+        private bool Read(String path, List<double[]> points)
+        {
+            if (!File.Exists(path))
+            {
+                m_csErrorMessage = "File not found: " + path;
+                return false;
+            }
+
+            int lineNo = 0;
+            foreach (var line in File.ReadLines(path))
+            {
+                lineNo++;
+                var fields = line.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Length == 0)
+                {
+                    continue;
+                }
+
+                double x = 0, y = 0, z = 0;
+                if (fields.Length != 3
+                    || !double.TryParse(fields[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                    || !double.TryParse(fields[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                    || !double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+                {
+                    m_csErrorMessage = string.Format("Line {0} is not \"x y z\": {1}", lineNo, line);
+                    return false;
+                }
+
+                points.Add(new[] { x, y, z });
+            }
+
+            m_csErrorMessage = null;
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the points as "x y z" lines in the target projection; the points in memory stay
+        /// as they are.
+        /// </summary>
         public override bool WriteData(String path, string csTargetProj)
         {
-            throw new NotImplementedException();
+            var lines = ConvertPoints(m_Points, m_csProjection, csTargetProj)
+                .Select(p => string.Format(CultureInfo.InvariantCulture, "{0:R} {1:R} {2:R}", p[0], p[1], p[2]));
+            File.WriteAllLines(path, lines);
+            return true;
         }
 
         public override void RemoveData()
         {
+            m_Points.Clear();
         }
 
+        /// <summary>
+        /// Moves the points in memory to projection to; the source projection stays.
+        /// </summary>
         public override bool Convert(String to)
         {
-            throw new NotImplementedException();
+            var converted = ConvertPoints(m_Points, m_csProjection, to);
+            m_Points.Clear();
+            m_Points.AddRange(converted);
+            m_csProjection = to;
+            return true;
+        }
+
+        private static List<double[]> ConvertPoints(List<double[]> points, string from, string to)
+        {
+            if (from == to)
+            {
+                return points.Select(p => (double[])p.Clone()).ToList();
+            }
+
+            var source = new MapProjection(from, true);
+            var target = new MapProjection(to, true);
+            var result = new List<double[]>(points.Count);
+            foreach (var p in points)
+            {
+                double lon, lat, x, y;
+                source.Proj2Geo(p[0], p[1], out lon, out lat);
+                target.Geo2Proj(lon, lat, out x, out y);
+                result.Add(new[] { x, y, p[2] });
+            }
+
+            return result;
         }
 
         public override bool IsUBGEnabled()
         {
-            throw new NotImplementedException();
+            return bEnableUBG;
+        }
+
+        public override void RemoveAt(int i)
+        {
+            m_Points.RemoveAt(i);
+        }
+
+        public override void SetX(int i, double value)
+        {
+            m_Points[i][0] = value;
+        }
+
+        public override void SetY(int i, double value)
+        {
+            m_Points[i][1] = value;
+        }
+
+        public override void SetZ(int i, double value)
+        {
+            m_Points[i][2] = value;
+        }
+
+        public override void AddZ(int i, double value)
+        {
+            m_Points[i][2] += value;
         }
 
         #endregion
@@ -132,7 +254,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
 
         public override string GetErrorMsg()
         {
-            throw new NotImplementedException();
+            return m_csErrorMessage;
         }
 
         #endregion
