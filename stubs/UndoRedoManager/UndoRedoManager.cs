@@ -12,8 +12,6 @@ namespace LANNOLOR.UndoRedoManager.Interface
     /// </summary>
     public interface IUndoRedoManager
     {
-        bool CanUndo { get; }
-        bool CanRedo { get; }
         void Undo();
         void Redo();
         void StartTransaction(string info = "");
@@ -81,16 +79,6 @@ namespace LANNOLOR.UndoRedoManager
         public bool IsDisableUndoRecord
         {
             get { return _disableCount > 0; }
-        }
-
-        public bool CanUndo
-        {
-            get { return _undoStack.Count > 0; }
-        }
-
-        public bool CanRedo
-        {
-            get { return _redoStack.Count > 0; }
         }
 
         public void BeginDisableUndoRecord()
