@@ -26,6 +26,9 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             list.MoveUp(2);
             list.MoveDown(0);
             Assert.Equal(new[] { b, a, c }, list.ToList());
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { a, b, c }, list.ToList());
+            UMan.Instance().Redo();
 
             list.Assign(new List<ILocation2D> { c });
             UMan.Instance().Undo();

@@ -347,10 +347,10 @@ namespace LANNOLOR.Flooding.DataModule.Basics
         /// </param>
         public void MoveUp(int index)
         {
-            // Index 0 is ignored. Reordering is not pushed to the undo manager, so a move cannot
-            // be undone.
+            // Index 0 is ignored. Undo moves the item down again from its new position.
             if (index > 0)
             {
+                UMan.Instance().Push(i => this.MoveDown(i), index - 1);
                 T item = this.DataList[index];
                 this.DataList.RemoveAt(index);
                 this.DataList.Insert(index - 1, item);
@@ -375,6 +375,7 @@ namespace LANNOLOR.Flooding.DataModule.Basics
             // The last index is ignored, and a negative index makes the indexer throw.
             if (index < this.DataList.Count - 1)
             {
+                UMan.Instance().Push(i => this.MoveUp(i), index + 1);
                 T item = this.DataList[index];
                 this.DataList.RemoveAt(index);
                 this.DataList.Insert(index + 1, item);
