@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Linq;
 using LANNOLOR.Flooding.Interface.DataModule;
@@ -9,7 +10,7 @@ namespace LANNOLOR.Flooding.DataModule.Tests
     {
         private static string[] Shown(object component)
         {
-            return TypeDescriptor.GetProperties(component).Cast<PropertyDescriptor>().Select(p => p.Name).ToArray();
+            return TypeDescriptor.GetProperties(component, new Attribute[] { BrowsableAttribute.Yes }).Cast<PropertyDescriptor>().Select(p => p.Name).ToArray();
         }
 
         private static string[] DropDown(object component, string property)
@@ -39,6 +40,9 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             boundary.BndType = Boundary2DType.Weir;
             Assert.Contains("QHRelation", Shown(boundary));
             Assert.Equal(new[] { "Constant", "Type 3", "Source", "Advanced source", "Weir" }, DropDown(boundary, "BndType"));
+
+            boundary.BndType = Boundary2DType.Constant;
+            Assert.DoesNotContain("QHRelation", Shown(boundary));
         }
 
         [Fact]

@@ -29,9 +29,12 @@ namespace DynamicTypeDescriptor
         /// </summary>
         public int Index { get; private set; }
 
-        public override bool IsBrowsable
+        /// <summary>
+        /// The declared attributes, with the browsable state set at run time.
+        /// </summary>
+        public override AttributeCollection Attributes
         {
-            get { return _isBrowsable; }
+            get { return AttributeCollection.FromExisting(base.Attributes, new BrowsableAttribute(_isBrowsable)); }
         }
 
         public void SetIsBrowsable(bool isBrowsable)
