@@ -94,6 +94,11 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             boundaries.SetBoundaryCodeToMesh(mesh);
             int w = wrapping.BndCode;
             Assert.Equal(new[] { w, w, 1, 1, 1, 1, inner.BndCode, 1, 1, w }, ring.Select(n => n.Attribute));
+
+            IM21FMBoundary island = boundaries.AddNew();
+            ring.ForEach(n => n.Attribute = island.BndCode);
+            boundaries.UpdateBndLocations(mesh);
+            Assert.Equal(ring, island.Location);
         }
 
         [Fact]

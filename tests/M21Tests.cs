@@ -173,6 +173,10 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             Assert.Equal(0, item.NoDecimal);
             Assert.Equal(eumItem.eumIWaterLevel, item.ItemType);
             Assert.Equal(new[] { "Name", "ItemType", "NoDecimal" }, notices.Skip(1).Select(e => e.InnerArgs.PropertyName));
+
+            ITSItemData second = items.AddNew();
+            Assert.Equal(1, items.GetIndexOf(second.Id));
+            Assert.Equal(item.Id, notices[1].PropertyName);
         }
     }
 }

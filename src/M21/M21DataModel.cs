@@ -129,7 +129,7 @@ namespace LANNOLOR.Flooding.DataModule.M21
             Parent = parent;
             this.refreshRoot = refreshRoot;
 
-            Id = id;
+            Id = id ?? Guid.NewGuid().ToString();
         }
 
         /// <summary>

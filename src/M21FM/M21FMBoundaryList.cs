@@ -244,6 +244,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
                     // The whole ring carries this code, so there is no tail to add.
                     if (nodes.Count == nodeBnd.Count)
                     {
+                        bnd.Location = nodes.ToArray();
                         break;
                     }
                     // j stops above 0 because node 0 was already taken by the head loop.
