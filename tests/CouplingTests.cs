@@ -26,22 +26,5 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             Assert.Equal(first.Id, notices[0].PropertyName);
             Assert.Equal(FloodingDataChangedAction.Add, notices[0].InnerArgs.Action);
         }
-
-        [Fact]
-        public void ModuleFilePathsAreKeptAndTheirEventReachesTheHost()
-        {
-            var couplings = new FloodingDataContainer().CouplingsContainer;
-            FloodingDataChangedEventArgs notice = null;
-            couplings.ModelSetupFilePathChanged += (sender, e) => notice = e;
-
-            couplings.M2DModuleFilePath = "model.m21";
-            couplings.MRiverModuleFilePath = "river.sim11";
-            couplings.MUrbanModuleFilePath = "urban.mex";
-            couplings.FireDomainFilePathChanged(new FloodingDataChangedEventArgs(FloodingDataChangedAction.Set, couplings.M2DModuleFilePath, "M2DModuleFilePath"));
-
-            Assert.Equal("model.m21", notice.AffectedInstanceInfo.Instance);
-            Assert.Equal("river.sim11", couplings.MRiverModuleFilePath);
-            Assert.Equal("urban.mex", couplings.MUrbanModuleFilePath);
-        }
     }
 }

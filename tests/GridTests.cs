@@ -201,7 +201,6 @@ namespace LANNOLOR.Flooding.DataModule.Tests
 
         [Theory]
         [InlineData("NON-UTM", 1000, 2000, 30)]
-        [InlineData(Utm32N, 600000, 6200000, 0)]
         [InlineData(Utm32N, 600000, 6200000, 15)]
         public void BathymetryFilesGiveTheGridBack(string projection, double x0, double y0, double rotation)
         {

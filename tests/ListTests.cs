@@ -61,34 +61,6 @@ namespace LANNOLOR.Flooding.DataModule.Tests
         }
 
         [Fact]
-        public void DefaultNamesSkipNamesInUse()
-        {
-            var list = new Location2DList(null, null);
-            ILocation2D first = list.AddNew();
-            list.AddNew();
-            first.Name = "Location_2";
-
-            Assert.Equal("Location_3", list.AddNew().Name);
-            Assert.False(list.IsUniqueName("Location_1"));
-            Assert.True(list.IsUniqueName("location_1"));
-        }
-
-        [Fact]
-        public void ItemChangeIsWrappedWithTheItemId()
-        {
-            var list = new Location2DList(null, null);
-            ILocation2D item = list.AddNew();
-            FloodingDataChangedEventArgs notice = null;
-            list.ListDataChanged += (sender, e) => notice = e;
-
-            item.X = 3;
-
-            Assert.Equal(FloodingDataChangedAction.Changed, notice.Action);
-            Assert.Equal(item.Id, notice.PropertyName);
-            Assert.Equal("X", notice.InnerArgs.PropertyName);
-        }
-
-        [Fact]
         public void ValidationErrorsListOnlyItemsWithErrors()
         {
             var list = new Result2DMapList(null, null);

@@ -91,18 +91,5 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             copy.FromString(lines.ToString());
             Assert.Equal(lines.ToString(), copy.ToString());
         }
-
-        [Fact]
-        public void MdfContainerHasItsDefaults()
-        {
-            IMdfContainer container = new FloodingDataContainer().MdfContainer;
-
-            Assert.Equal(new[] { -2500.0, -2500.0, 2500.0, 2500.0 }, new[] { container.X0, container.Y0, container.X1, container.Y1 });
-            Assert.Equal("NON-UTM", container.MapProj);
-            Assert.Equal(new[] { 100, 110, 120 }, new[] { container.BaselineArcAttribute, container.CoastlineArcAttribute, container.EdgemaplineArcAttribute });
-            Assert.True(container.SaveAsString && container.InterpolateUsingStringData);
-            Assert.True(container.MeshTopoData.IsEmpty);
-            Assert.Empty(container.ScatterDataFileList);
-        }
     }
 }

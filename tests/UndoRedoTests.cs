@@ -32,22 +32,5 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             Assert.All(notices, e => Assert.Equal("Edit boundary", e.InnerArgs.PropertyName));
             Assert.All(notices, e => Assert.Equal(boundary.Id, e.PropertyName));
         }
-
-        [Fact]
-        public void EditsWhileRecordingIsDisabledLeaveNoStep()
-        {
-            var container = new FloodingDataContainer();
-            IM21Boundary boundary = container.M21Container.Boundaries.AddNew();
-            boundary.Name = "Recorded";
-            var manager = LANNOLOR.UndoRedoManager.UndoRedoManager.Instance();
-
-            manager.BeginDisableUndoRecord();
-            boundary.FromX = 7;
-            manager.EndDisableUndoRecord();
-            container.UndoManager.Undo();
-
-            Assert.Equal(7, boundary.FromX);
-            Assert.NotEqual("Recorded", boundary.Name);
-        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the LANNOLOR.Projections library, which is not part of this project. "NON-UTM"
 // (and an empty projection) is a plain local frame, where geographical and projected
-// coordinates are the same; a projection given as WKT is handed to ProjNET.
+// coordinates are the same, as they are in a geographic WKT; a projected WKT is handed to ProjNET.
 using System;
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
@@ -22,7 +22,12 @@ namespace LANNOLOR.Projections
                 return;
             }
 
-            var projected = (ProjectedCoordinateSystem)new CoordinateSystemFactory().CreateFromWkt(wkt);
+            var projected = new CoordinateSystemFactory().CreateFromWkt(wkt) as ProjectedCoordinateSystem;
+            if (projected == null)
+            {
+                return;
+            }
+
             var transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(projected.GeographicCoordinateSystem, projected);
             _toProj = transform.MathTransform;
             _toGeo = transform.MathTransform.Inverse();
