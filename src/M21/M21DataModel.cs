@@ -122,7 +122,7 @@ namespace LANNOLOR.Flooding.DataModule.M21
         }
 
         /// <summary>
-        /// The id is kept as given and may stay null, unlike Location2D, which generates one.
+        /// An id that is not given is generated, as in Location2D.
         /// </summary>
         public TSItemData(INotificationDelegator parent, object refreshRoot, string id = null)
         {

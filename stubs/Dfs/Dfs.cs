@@ -1,4 +1,4 @@
-// Stand-in for the LANNOLOR.Generic.MikeZero dfs file library, which is not part of this
+// Stand-in for the dfs file library, which is not part of this
 // project. Its dfs0 and dfs2 files use a format of this stand-in's own (JSON): they keep and
 // give back everything the data module sets and reads: projection, time axis, 2D axis, custom
 // blocks, items and their time steps.

@@ -1,4 +1,4 @@
-// Stand-in for the LANNOLOR.Generic.MikeZero unit library (item types and units of dfs files),
+// Stand-in for the unit library (item types and units of dfs files),
 // which is not part of this project. Only the members that the data module names are here.
 namespace LANNOLOR.Generic.MikeZero
 {
