@@ -115,6 +115,8 @@ namespace LANNOLOR.Flooding.DataModule.Tests
                 fine.BathymetryValues[i] = i;
             }
             Assert.Equal(new[] { 2.5f, 4.5f, 10.5f, 12.5f }, fine.GetCoraseBathymetryValues(2));
+            // 3 by 3 cells with ratio 2: the remainder row and column are dropped.
+            Assert.Equal(new[] { 0f }, Define(new FloodingDataContainer(), 0, 0, 30, 30).MakeGrid().GetCoraseBathymetryValues(2));
         }
 
         [Fact]

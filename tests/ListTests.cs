@@ -19,6 +19,10 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             ILocation2D b = list.AddNew();
             ILocation2D c = list.AddNew();
 
+            Assert.False(list.Remove(new Location2DList(null, null).AddNew()));
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { a, b, c }, list.ToList());
+
             list.Remove(b.Id);
             UMan.Instance().Undo();
             Assert.Equal(new[] { a, c, b }, list.ToList());
@@ -45,7 +49,7 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             UMan.Instance().Undo();
             Assert.Equal(0, list.Count);
 
-            Assert.Equal(new[] { FloodingDataChangedAction.Add, FloodingDataChangedAction.Add, FloodingDataChangedAction.Add, FloodingDataChangedAction.Remove, FloodingDataChangedAction.MoveUp, FloodingDataChangedAction.MoveDown, FloodingDataChangedAction.ModificationOfEntireInstance, FloodingDataChangedAction.ModificationOfEntireInstance, FloodingDataChangedAction.ModificationOfEntireInstance }, actions);
+            Assert.Equal(new[] { FloodingDataChangedAction.Add, FloodingDataChangedAction.Add, FloodingDataChangedAction.Add, FloodingDataChangedAction.Remove, FloodingDataChangedAction.Remove, FloodingDataChangedAction.MoveUp, FloodingDataChangedAction.MoveDown, FloodingDataChangedAction.ModificationOfEntireInstance, FloodingDataChangedAction.ModificationOfEntireInstance, FloodingDataChangedAction.ModificationOfEntireInstance }, actions);
         }
 
         [Fact]
@@ -89,6 +93,10 @@ namespace LANNOLOR.Flooding.DataModule.Tests
 
             itemTypes.Add(3);
             itemTypes.Add(5);
+            Assert.False(itemTypes.Remove(7));
+            UMan.Instance().Undo();
+            Assert.Equal(new[] { 3 }, itemTypes.ToList());
+            UMan.Instance().Redo();
             itemTypes.Remove(3);
             UMan.Instance().Undo();
             Assert.Equal(new[] { 5, 3 }, itemTypes.ToList());
@@ -105,7 +113,7 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             UMan.Instance().Undo();
             Assert.Equal(0, itemTypes.Count);
 
-            Assert.Equal(6, notices.Count);
+            Assert.Equal(7, notices.Count);
             Assert.Equal("ItemTypes", notices[0].InnerArgs.PropertyName);
             Assert.Equal(FloodingDataChangedAction.Add, notices[0].InnerArgs.InnerArgs.Action);
         }

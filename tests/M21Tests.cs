@@ -5,6 +5,7 @@ using System.Linq;
 using LANNOLOR.Flooding.DataModule.M21;
 using LANNOLOR.Flooding.Interface.DataModule;
 using LANNOLOR.Generic.MikeZero;
+using LANNOLOR.Generic.MikeZero.DFS;
 using Xunit;
 
 namespace LANNOLOR.Flooding.DataModule.Tests
@@ -125,6 +126,27 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             Assert.Equal(QHRelationType.Table, imported.QHType);
             Assert.Equal(new[] { 1.0, 2.0 }, imported.QHList.Select(v => v.H));
             Assert.Equal(importedQ, imported.QHList.Select(v => Math.Round(v.Q, 5)));
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void QHCurveLoadThatThrowsTurnsUndoRecordingBackOn()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dfs0");
+            var factory = new DfsFactory();
+            DfsBuilder builder = DfsBuilder.Create("QH", "Test", 1);
+            builder.SetTemporalAxis(factory.CreateTemporalNonEqTimeAxis(eumUnit.eumUsec));
+            DfsDynamicItemBuilder item = builder.CreateDynamicItemBuilder();
+            item.Set("Q", eumQuantity.Create(eumItem.eumIWaterLevel, eumUnit.eumUmeter), DfsSimpleType.Float);
+            builder.AddDynamicItem(item.GetDynamicItemInfo());
+            builder.CreateFile(path);
+            IDfsFile file = builder.GetFile();
+            file.WriteItemTimeStepNext(1, new float[0]);
+            file.Close();
+            IM2DHDQHCurve curve = new FloodingDataContainer().M21Container.Boundaries.AddNew().QHRelation;
+
+            Assert.Throws<IndexOutOfRangeException>(() => curve.CreateQHCurveTable(path));
+            Assert.False(LANNOLOR.UndoRedoManager.UndoRedoManager.Instance().IsDisableUndoRecord);
             File.Delete(path);
         }
 

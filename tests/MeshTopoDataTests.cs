@@ -54,6 +54,12 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             Assert.Equal(5, centre.Y, 2);
             Assert.Same(corners[2], mesh.GetMeshNodeByPos(10, 10));
             Assert.Same(centre, mesh.GetMeshNodeByPos(centre.X, centre.Y));
+
+            // Nodes that no triangle touches keep their place.
+            IMeshTopoData quads = new FloodingDataContainer().MdfContainer.MeshTopoData;
+            quads.CreateQuadrangleMeshFromDfs2(0, 0, 2, 2, 10, 10, 0, 0, new float[4]);
+            quads.Smooth();
+            Assert.NotNull(quads.GetMeshNodeByPos(10, 10));
         }
 
         [Fact]
@@ -104,6 +110,12 @@ namespace LANNOLOR.Flooding.DataModule.Tests
             Assert.Equal("5 4 6 1.5 0", lines[5]);
             Assert.Equal("4 3 21", lines[6]);
             Assert.Equal("1 1 2 5", lines[7]);
+            IMeshTopoData quads = new FloodingDataContainer().MdfContainer.MeshTopoData;
+            quads.CreateQuadrangleMeshFromDfs2(0, 0, 2, 2, 10, 10, 0, 0, new float[4]);
+            quads.ExportToMesh(meshPath, "NON-UTM");
+            lines = File.ReadAllLines(meshPath);
+            Assert.Equal("4 4 25", lines[10]);
+            Assert.Equal("1 1 2 5 4", lines[11]);
 
             IntPtr file = PFSDllWrapper.pfsFileNew();
             mesh.ToString(file);

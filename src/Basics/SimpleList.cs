@@ -325,10 +325,13 @@ namespace LANNOLOR.Flooding.DataModule.Basics
         /// </returns>
         public bool Remove(T item)
         {
-            // Undo adds the instance back at the end of the list, not at its old position, and the
-            // undo entry is recorded even when the item was not in the list.
-            UMan.Instance().Push(this.Add, item);
+            // Undo adds the instance back at the end of the list, not at its old position; it is
+            // recorded only when the item was removed.
             bool result = this.DataList.Remove(item);
+            if (result)
+            {
+                UMan.Instance().Push(this.Add, item);
+            }
 
             if (!UMan.Instance().IsDisableUndoRecord && UMan.Instance().CurTransaction == null)
             {

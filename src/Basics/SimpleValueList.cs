@@ -128,10 +128,13 @@ namespace LANNOLOR.Flooding.DataModule.Basics
         /// </returns>
         public bool Remove(T item)
         {
-            // Undo adds the value back at the end of the list, and the undo entry is recorded even
-            // if nothing was removed.
-            UMan.Instance().Push(this.Add, item);
+            // Undo adds the value back at the end of the list; it is recorded only when the value
+            // was removed.
             bool result = this._dataList.Remove(item);
+            if (result)
+            {
+                UMan.Instance().Push(this.Add, item);
+            }
 
             if (!UMan.Instance().IsDisableUndoRecord && UMan.Instance().CurTransaction == null)
             {

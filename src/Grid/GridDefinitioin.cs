@@ -832,41 +832,47 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
             var bathymetryFile = DfsFileFactory.Dfs2FileOpen(gridFilePath);
 
-            var spatialAxis = (IDfsAxisEqD2)bathymetryFile.SpatialAxis;
-            _cellXSpacing = spatialAxis.Dx;
-            _cellYSpacing = spatialAxis.Dy;
-            // The file holds cells; one more node than cells in each direction.
-            XPoints = spatialAxis.XCount + 1;
-            YPoints = spatialAxis.YCount + 1;
+            // The file is closed even when reading its header throws.
+            try
+            {
+                var spatialAxis = (IDfsAxisEqD2)bathymetryFile.SpatialAxis;
+                _cellXSpacing = spatialAxis.Dx;
+                _cellYSpacing = spatialAxis.Dy;
+                // The file holds cells; one more node than cells in each direction.
+                XPoints = spatialAxis.XCount + 1;
+                YPoints = spatialAxis.YCount + 1;
 
-            var fileInfo = bathymetryFile.FileInfo;
-            var timeAxis = fileInfo.TimeAxis;
-            var numOfTimes = timeAxis.NumberOfTimeSteps;
+                var fileInfo = bathymetryFile.FileInfo;
+                var timeAxis = fileInfo.TimeAxis;
+                var numOfTimes = timeAxis.NumberOfTimeSteps;
 
-            _mapProj = fileInfo.Projection.WKTString;
-            double proj_E_orig, proj_N_orig;
-            MapProjection mapProjection = new MapProjection(MapProj, true);
-            mapProjection.Geo2Proj(fileInfo.Projection.Longitude, fileInfo.Projection.Latitude, out proj_E_orig, out proj_N_orig);
+                _mapProj = fileInfo.Projection.WKTString;
+                double proj_E_orig, proj_N_orig;
+                MapProjection mapProjection = new MapProjection(MapProj, true);
+                mapProjection.Geo2Proj(fileInfo.Projection.Longitude, fileInfo.Projection.Latitude, out proj_E_orig, out proj_N_orig);
 
-            _projNYCRotation = mapProjection.Geo2ProjRotation(fileInfo.Projection.Longitude, fileInfo.Projection.Latitude, fileInfo.Projection.Orientation);
-            // The file origin is the centre of the first cell, so half a cell is taken off to get
-            // the corner node.
-            _easting = proj_E_orig - _cellXSpacing / 2.0;
-            _northing = proj_N_orig - _cellYSpacing / 2.0;
+                _projNYCRotation = mapProjection.Geo2ProjRotation(fileInfo.Projection.Longitude, fileInfo.Projection.Latitude, fileInfo.Projection.Orientation);
+                // The file origin is the centre of the first cell, so half a cell is taken off to get
+                // the corner node.
+                _easting = proj_E_orig - _cellXSpacing / 2.0;
+                _northing = proj_N_orig - _cellYSpacing / 2.0;
 
-            var xMax = spatialAxis.XCount * _cellXSpacing;
-            var yMax = spatialAxis.YCount * _cellYSpacing;
-            var rotation = _projNYCRotation * Math.PI / 180d;
-            // Rebuilds the upper-right corner with the same clockwise rotation used by
-            // CalculateWorkArea, so both give the same point counts.
-            _upperRightEasting = yMax * Math.Sin(rotation) + xMax * Math.Cos(rotation) + _easting;
-            _upperRightNorthing = yMax * Math.Cos(rotation) - xMax * Math.Sin(rotation) + _northing;
+                var xMax = spatialAxis.XCount * _cellXSpacing;
+                var yMax = spatialAxis.YCount * _cellYSpacing;
+                var rotation = _projNYCRotation * Math.PI / 180d;
+                // Rebuilds the upper-right corner with the same clockwise rotation used by
+                // CalculateWorkArea, so both give the same point counts.
+                _upperRightEasting = yMax * Math.Sin(rotation) + xMax * Math.Cos(rotation) + _easting;
+                _upperRightNorthing = yMax * Math.Cos(rotation) - xMax * Math.Sin(rotation) + _northing;
 
-            // Reads the land value back from the fourth value of the second custom block, where
-            // CreateM21Bathymetry writes it.
-            _landValue = (float)fileInfo.CustomBlocks[1][3];
-
-            bathymetryFile.Close();
+                // Reads the land value back from the fourth value of the second custom block, where
+                // CreateM21Bathymetry writes it.
+                _landValue = (float)fileInfo.CustomBlocks[1][3];
+            }
+            finally
+            {
+                bathymetryFile.Close();
+            }
 
             ReadingFineDfs2File(fineGridFilePath);
         }
@@ -938,9 +944,9 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
             double lat, lon;
             MapProjection mapProjection = new MapProjection(_mapProj, true);
-            // The fine file origin is the corner node without the half-cell offset, while its
-            // orientation is taken at the coarse first cell centre.
-            mapProjection.Proj2Geo(_easting, _northing,
+            // The fine file origin is the first fine cell centre, half a fine cell in from the
+            // corner node, while its orientation is taken at the coarse first cell centre.
+            mapProjection.Proj2Geo(_easting + _cellXSpacing / _coarseFineCellSpacingRatio / 2, _northing + _cellYSpacing / _coarseFineCellSpacingRatio / 2,
                 out lon, out lat);
             var xSpacing = _cellXSpacing / _coarseFineCellSpacingRatio;
             var ySpacing = _cellYSpacing / _coarseFineCellSpacingRatio;

@@ -46,7 +46,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
         /// <summary>
         /// Averages each ratio by ratio block of fine cells into one coarse value. The fine row
-        /// width is VerticalLines.Count - 1 cells. Example: 4 by 4 cells with ratio 2 give 16 / 4 =
+        /// width is VerticalLines.Count - 1 cells. Example: 4 by 4 cells with ratio 2 give 2 by 2 =
         /// 4 values, each the mean of 4 cells. When the counts are not multiples of ratio, integer
         /// division drops the remainder cells. A ratio of zero throws.
         /// </summary>
@@ -55,7 +55,8 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             int originalNx = VerticalLines.Count - 1;
             int coarseNx = originalNx / ratio;
 
-            int count = BathymetryValues.Length / (ratio * ratio);
+            // Whole blocks along each axis, from HorizantalLines.Count - 1 fine rows.
+            int count = coarseNx * ((HorizantalLines.Count - 1) / ratio);
             float[] coarseBathymetryValues = new float[count];
 
             for (int i = 0; i < count; i++)

@@ -174,15 +174,21 @@ namespace LANNOLOR.Flooding.DataModule.M21
             dfsBuilder.AddDynamicItem(dfsDynamicItemBuilder.GetDynamicItemInfo());
             dfsBuilder.CreateFile(fileName);
             IDfsFile dfsfile = dfsBuilder.GetFile();
-            for(int k = 0; k < QHList.Count; k++)
+            try
             {
-                // Table exports Q itself. Other types export Q offset by ReferenceValue.
-                double value = _qhType == QHRelationType.Table
-                                   ? QHList[k].Q
-                                   : QHList[k].Q + _referenceValue;
-                dfsfile.WriteItemTimeStepNext(QHList[k].H, new[] {(float) value});
+                for(int k = 0; k < QHList.Count; k++)
+                {
+                    // Table exports Q itself. Other types export Q offset by ReferenceValue.
+                    double value = _qhType == QHRelationType.Table
+                                       ? QHList[k].Q
+                                       : QHList[k].Q + _referenceValue;
+                    dfsfile.WriteItemTimeStepNext(QHList[k].H, new[] {(float) value});
+                }
             }
-            dfsfile.Close();
+            finally
+            {
+                dfsfile.Close();
+            }
         }
 
         /// <summary>
@@ -197,20 +203,26 @@ namespace LANNOLOR.Flooding.DataModule.M21
             IDfsFileInfo fileInfo = file.FileInfo;
             int steps = fileInfo.TimeAxis.NumberOfTimeSteps;
             // Recording is disabled so clearing the list and adding the points create no undo
-            // entries and no per-point notifications. An exception before EndDisableUndoRecord
-            // leaves recording disabled and the file open.
+            // entries and no per-point notifications. It is enabled again and the file closed
+            // even when a read throws.
             UndoRedoManager.Instance().BeginDisableUndoRecord();
-            QHList.Clear();
-            for(int timeStep = 0; timeStep < steps; timeStep++)
+            try
             {
-                // Item numbers are 1-based here, and the item is assumed to hold float data.
-                IDfsItemData<float> data = (IDfsItemData<float>)file.ReadItemTimeStep(1, timeStep);
-                var qhi = QHList.AddNew();
-                qhi.H = data.Time;
-                qhi.Q = data.Data[0];
+                QHList.Clear();
+                for(int timeStep = 0; timeStep < steps; timeStep++)
+                {
+                    // Item numbers are 1-based here, and the item is assumed to hold float data.
+                    IDfsItemData<float> data = (IDfsItemData<float>)file.ReadItemTimeStep(1, timeStep);
+                    var qhi = QHList.AddNew();
+                    qhi.H = data.Time;
+                    qhi.Q = data.Data[0];
+                }
             }
-            UndoRedoManager.Instance().EndDisableUndoRecord();
-            file.Close();
+            finally
+            {
+                UndoRedoManager.Instance().EndDisableUndoRecord();
+                file.Close();
+            }
         }
     }
 }

@@ -157,7 +157,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 		/// <summary>
 		/// Laplacian smoothing over triangles only: each free node moves to the mean of the
 		/// vertices of every triangle touching it, counting itself once per triangle. Elements with
-		/// more than three nodes contribute nothing.
+		/// more than three nodes contribute nothing, and a node that no triangle touches stays.
 		/// </summary>
 		public void Smooth(int iteration = 6)
 		{
@@ -189,11 +189,11 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 						}
 					}
 				}
-				// A node in no triangle has a count of zero and would get NaN coordinates here
-				// unless it is on an arc.
+				// A node in no triangle has a count of zero and keeps its place, as a node on an arc
+				// does.
 				for (int k = 0; k < list.Count; k++)
 				{
-					if (!list[k].IsOnArc)
+					if (!list[k].IsOnArc && array2[k] > 0)
 					{
 						list[k].X = array[k].X / (double)array2[k];
 						list[k].Y = array[k].Y / (double)array2[k];
@@ -229,8 +229,9 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 			{
 				Directory.CreateDirectory(directoryName);
 			}
-			FileStream fileStream = File.Open(filePath, FileMode.Create);
-			StreamWriter streamWriter = new StreamWriter(fileStream);
+			// The using declarations close the file if writing throws.
+			using FileStream fileStream = File.Open(filePath, FileMode.Create);
+			using StreamWriter streamWriter = new StreamWriter(fileStream);
 			streamWriter.WriteLine("{0} {1} {2} {3}", 100079, 1000, Nodes.Count, utmZone);
 			int num = 0;
 			IMeshNode value;
@@ -242,9 +243,10 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 				value.Index = num++ + nBase;
 				streamWriter.WriteLine("{0} {1} {2} {3} {4}", value.Index, value.X.ToString(CultureInfo.InvariantCulture), value.Y.ToString(CultureInfo.InvariantCulture), value.Z.ToString(CultureInfo.InvariantCulture), value.Attribute);
 			}
-			// The element header declares three nodes per element and only the first three nodes
-			// are written, so quads lose their fourth corner.
-			streamWriter.WriteLine("{0} 3 21", Elements.Count);
+			// The element header declares the most nodes an element has, with type 25 where there
+			// are quads; a triangle then gets 0 as its fourth node.
+			int maxNodes = Elements.Keys.Max(e => e.Nodes.Length);
+			streamWriter.WriteLine("{0} {1} {2}", Elements.Count, maxNodes, maxNodes > 3 ? 25 : 21);
 			num = 0;
 			IMeshElement value2;
 			MeshNode obj;
@@ -260,9 +262,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 				index2 = obj.Index;
 				obj = (MeshNode)value2.Nodes[2];
 				index3 = obj.Index;
-				// The writer is closed without using or try/finally, so an exception while writing
-				// leaves the file open.
-				streamWriter.WriteLine("{0} {1} {2} {3}", num++ + nBase, index, index2, index3);
+				streamWriter.WriteLine("{0} {1} {2} {3}{4}", num++ + nBase, index, index2, index3, maxNodes > 3 ? " " + (value2.Nodes.Length > 3 ? value2.Nodes[3].Index : 0) : "");
 			}
 			streamWriter.Close();
 			fileStream.Close();

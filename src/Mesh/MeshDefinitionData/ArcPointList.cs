@@ -66,7 +66,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
             var newPoint = new ArcPoint(id, attribute) {X = point.X, Y = point.Y, IsNode = true};
 
             // A point at an existing coordinate is skipped, because equality is by X and Y. The
-            // id-keyed Add below would otherwise throw.
+            // Add below would otherwise throw.
             if (!ContainsKey(newPoint))
                 Add(newPoint, newPoint);
         }
@@ -78,11 +78,10 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
         /// <param name="value"></param>
         public void Add(IArcPoint key, IArcPoint value)
         {
-            // The id map is filled first. A duplicate Id throws here before the base dictionary
-            // changes, but a duplicate coordinate throws in base.Add after the id entry is already
-            // stored.
-            _idKeyedMap.Add(key.Id, key);
+            // The base dictionary is filled first, so a duplicate coordinate throws there before
+            // the id map takes the entry.
             base.Add(key, value);
+            _idKeyedMap.Add(key.Id, key);
         }
 
         /// <summary>
@@ -214,8 +213,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
                     var id = int.Parse(arr[j * 6 + 1]);
                     point.X = double.Parse(arr[j * 6 + 2]);
                     point.Y = double.Parse(arr[j * 6 + 3]);
-                    // Z is parsed as a single, so any precision beyond float is lost.
-                    point.Z = Single.Parse(arr[j * 6 + 4]);
+                    point.Z = double.Parse(arr[j * 6 + 4]);
                     point.A = int.Parse(arr[j * 6 + 5]);
                     point.IsNode = Convert.ToBoolean(int.Parse(arr[j * 6 + 6]));
                     Add(point, point);
