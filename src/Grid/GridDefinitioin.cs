@@ -946,10 +946,10 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             MapProjection mapProjection = new MapProjection(_mapProj, true);
             // The fine file origin is the first fine cell centre, half a fine cell in from the
             // corner node, while its orientation is taken at the coarse first cell centre.
-            mapProjection.Proj2Geo(_easting + _cellXSpacing / _coarseFineCellSpacingRatio / 2, _northing + _cellYSpacing / _coarseFineCellSpacingRatio / 2,
-                out lon, out lat);
             var xSpacing = _cellXSpacing / _coarseFineCellSpacingRatio;
             var ySpacing = _cellYSpacing / _coarseFineCellSpacingRatio;
+            mapProjection.Proj2Geo(_easting + xSpacing / 2, _northing + ySpacing / 2,
+                out lon, out lat);
             var deltaEasting = _cellXSpacing / 2;
             var deltaNorthing = _cellYSpacing / 2;
             var pointsX = (XPoints - 1) * _coarseFineCellSpacingRatio;
