@@ -161,56 +161,55 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 		/// </summary>
 		public void Smooth(int iteration = 6)
 		{
-			List<IMeshNode> list = Nodes.Values.ToList();
-			Dictionary<IMeshElement, IMeshElement>.ValueCollection values = Elements.Values;
-			CoordXYZ[] array = new CoordXYZ[list.Count];
-			int[] array2 = new int[list.Count];
+			List<IMeshNode> nodes = Nodes.Values.ToList();
+			CoordXYZ[] sums = new CoordXYZ[nodes.Count];
+			int[] counts = new int[nodes.Count];
 			// Index is reassigned here so it can address the accumulator arrays; any earlier
 			// numbering is lost.
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < nodes.Count; i++)
 			{
-				list[i].Index = i;
+				nodes[i].Index = i;
 			}
-			for (int j = 0; j < iteration; j++)
+			for (int pass = 0; pass < iteration; pass++)
 			{
-				foreach (IMeshElement item in values)
+				foreach (IMeshElement element in Elements.Values)
 				{
-					if (item.Nodes.Length > 3)
+					if (element.Nodes.Length > 3)
 					{
 						continue;
 					}
-					foreach (IMeshNode meshNode in item.Nodes)
+					foreach (IMeshNode vertex in element.Nodes)
 					{
-						foreach (IMeshNode meshNode2 in item.Nodes)
+						foreach (IMeshNode node in element.Nodes)
 						{
-							array[meshNode2.Index].X += meshNode.X;
-							array[meshNode2.Index].Y += meshNode.Y;
-							array2[meshNode2.Index]++;
+							sums[node.Index].X += vertex.X;
+							sums[node.Index].Y += vertex.Y;
+							counts[node.Index]++;
 						}
 					}
 				}
 				// A node in no triangle has a count of zero and keeps its place, as a node on an arc
 				// does.
-				for (int k = 0; k < list.Count; k++)
+				for (int i = 0; i < nodes.Count; i++)
 				{
-					if (!list[k].IsOnArc && array2[k] > 0)
+					if (!nodes[i].IsOnArc && counts[i] > 0)
 					{
-						list[k].X = array[k].X / (double)array2[k];
-						list[k].Y = array[k].Y / (double)array2[k];
+						nodes[i].X = sums[i].X / counts[i];
+						nodes[i].Y = sums[i].Y / counts[i];
 					}
 					// Sums are reset each pass so every iteration averages only the positions from
 					// the previous pass.
-					array[k].X = 0.0;
-					array[k].Y = 0.0;
-					array2[k] = 0;
+					sums[i].X = 0.0;
+					sums[i].Y = 0.0;
+					counts[i] = 0;
 				}
 			}
 			// Nodes are reinserted because moving X and Y changes their hash, which would leave
 			// the dictionary unable to find them.
 			Nodes.Clear();
-			foreach (IMeshNode item2 in list)
+			foreach (IMeshNode node in nodes)
 			{
-				Nodes.Add(item2, item2);
+				Nodes.Add(node, node);
 			}
 		}
 
@@ -233,36 +232,23 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 			using FileStream fileStream = File.Open(filePath, FileMode.Create);
 			using StreamWriter streamWriter = new StreamWriter(fileStream);
 			streamWriter.WriteLine("{0} {1} {2} {3}", 100079, 1000, Nodes.Count, utmZone);
-			int num = 0;
-			IMeshNode value;
-			foreach (KeyValuePair<IMeshNode, IMeshNode> node in Nodes)
+			int number = 0;
+			foreach (IMeshNode node in Nodes.Values)
 			{
-				value = node.Value;
 				// Node numbers start at nBase, so with the default of 1 the first node is written
 				// as 1; element lines reuse these numbers.
-				value.Index = num++ + nBase;
-				streamWriter.WriteLine("{0} {1} {2} {3} {4}", value.Index, value.X.ToString(CultureInfo.InvariantCulture), value.Y.ToString(CultureInfo.InvariantCulture), value.Z.ToString(CultureInfo.InvariantCulture), value.Attribute);
+				node.Index = number++ + nBase;
+				streamWriter.WriteLine("{0} {1} {2} {3} {4}", node.Index, node.X.ToString(CultureInfo.InvariantCulture), node.Y.ToString(CultureInfo.InvariantCulture), node.Z.ToString(CultureInfo.InvariantCulture), node.Attribute);
 			}
 			// The element header declares the most nodes an element has, with type 25 where there
 			// are quads; a triangle then gets 0 as its fourth node.
 			int maxNodes = Elements.Keys.Max(e => e.Nodes.Length);
 			streamWriter.WriteLine("{0} {1} {2}", Elements.Count, maxNodes, maxNodes > 3 ? 25 : 21);
-			num = 0;
-			IMeshElement value2;
-			MeshNode obj;
-			int index;
-			int index2;
-			int index3;
-			foreach (KeyValuePair<IMeshElement, IMeshElement> element in Elements)
+			number = 0;
+			foreach (IMeshElement element in Elements.Values)
 			{
-				value2 = element.Value;
-				obj = (MeshNode)value2.Nodes[0];
-				index = obj.Index;
-				obj = (MeshNode)value2.Nodes[1];
-				index2 = obj.Index;
-				obj = (MeshNode)value2.Nodes[2];
-				index3 = obj.Index;
-				streamWriter.WriteLine("{0} {1} {2} {3}{4}", num++ + nBase, index, index2, index3, maxNodes > 3 ? " " + (value2.Nodes.Length > 3 ? value2.Nodes[3].Index : 0) : "");
+				IMeshNode[] nodes = element.Nodes;
+				streamWriter.WriteLine("{0} {1} {2} {3}{4}", number++ + nBase, nodes[0].Index, nodes[1].Index, nodes[2].Index, maxNodes > 3 ? " " + (nodes.Length > 3 ? nodes[3].Index : 0) : "");
 			}
 			streamWriter.Close();
 			fileStream.Close();
@@ -277,61 +263,49 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 		{
 			_dXmax = (_dYmax = (_dZmax = double.MinValue));
 			_dXmin = (_dYmin = (_dZmin = double.MaxValue));
-			int num2 = 0;
-			IMeshNode value;
-			double x;
-			double y;
-			double z;
-			foreach (KeyValuePair<IMeshNode, IMeshNode> node in Nodes)
+			int index = 0;
+			foreach (IMeshNode node in Nodes.Values)
 			{
-				value = node.Value;
-				x = value.X;
-				y = value.Y;
-				z = value.Z;
-				((MeshNode)value).Index = num2++;
-				_dXmax = Math.Max(_dXmax, x);
-				_dYmax = Math.Max(_dYmax, y);
-				_dZmax = Math.Max(_dZmax, z);
-				_dXmin = Math.Min(_dXmin, x);
-				_dYmin = Math.Min(_dYmin, y);
-				_dZmin = Math.Min(_dZmin, z);
+				node.Index = index++;
+				_dXmax = Math.Max(_dXmax, node.X);
+				_dYmax = Math.Max(_dYmax, node.Y);
+				_dZmax = Math.Max(_dZmax, node.Z);
+				_dXmin = Math.Min(_dXmin, node.X);
+				_dYmin = Math.Min(_dYmin, node.Y);
+				_dZmin = Math.Min(_dZmin, node.Z);
 			}
 			_fMinArea = double.MaxValue;
 			_fMaxArea = double.MinValue;
 			MeshElemFaces.Clear();
-			HashSet<IMeshSegment> hashSet = new HashSet<IMeshSegment>();
-			IMeshElement value2;
-			double area;
-			MeshSegment item;
-			foreach (KeyValuePair<IMeshElement, IMeshElement> element in Elements)
+			HashSet<IMeshSegment> peripherySegments = new HashSet<IMeshSegment>();
+			foreach (IMeshElement element in Elements.Values)
 			{
-				value2 = element.Value;
-				area = ((MeshElement)value2).GetArea();
+				double area = element.GetArea();
 				_fMinArea = Math.Min(_fMinArea, area);
 				_fMaxArea = Math.Max(_fMaxArea, area);
-				for (num2 = 0; num2 < value2.Nodes.Length; num2++)
+				for (int i = 0; i < element.Nodes.Length; i++)
 				{
-					item = new MeshSegment(value2.Nodes[num2], value2.Nodes[(num2 + 1) % value2.Nodes.Length]);
-					MeshElemFaces.Add(item);
+					MeshSegment face = new MeshSegment(element.Nodes[i], element.Nodes[(i + 1) % element.Nodes.Length]);
+					MeshElemFaces.Add(face);
 					if (calculatePeriphery)
 					{
 						// A face shared by two elements is added then removed; this matches only
 						// if segment equality ignores direction, since neighbours traverse a
 						// shared edge in opposite order.
-						if (hashSet.Contains(item))
+						if (peripherySegments.Contains(face))
 						{
-							hashSet.Remove(item);
+							peripherySegments.Remove(face);
 						}
 						else
 						{
-							hashSet.Add(item);
+							peripherySegments.Add(face);
 						}
 					}
 				}
 			}
 			if (calculatePeriphery)
 			{
-				CalculateBndNodes(hashSet);
+				CalculateBndNodes(peripherySegments);
 			}
 		}
 
@@ -344,37 +318,27 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 			MeshDomainPeripheryNodes.Clear();
 			if (meshBoundarySegments.Count != 0)
 			{
-				Dictionary<IMeshNode, List<IMeshSegment>> dictionary = new Dictionary<IMeshNode, List<IMeshSegment>>();
-				List<IMeshSegment> list;
-				List<IMeshSegment> list2;
+				Dictionary<IMeshNode, List<IMeshSegment>> segmentsByNode = new Dictionary<IMeshNode, List<IMeshSegment>>();
 				foreach (IMeshSegment meshBoundarySegment in meshBoundarySegments)
 				{
-					if (dictionary.ContainsKey(meshBoundarySegment.Start))
+					if (segmentsByNode.ContainsKey(meshBoundarySegment.Start))
 					{
-						dictionary[meshBoundarySegment.Start].Add(meshBoundarySegment);
+						segmentsByNode[meshBoundarySegment.Start].Add(meshBoundarySegment);
 					}
 					else
 					{
-						list = new List<IMeshSegment>(2)
-						{
-							meshBoundarySegment
-						};
-						dictionary.Add(meshBoundarySegment.Start, list);
+						segmentsByNode.Add(meshBoundarySegment.Start, new List<IMeshSegment>(2) { meshBoundarySegment });
 						if (meshBoundarySegment.Start.Attribute == 0)
 						{
 							meshBoundarySegment.Start.Attribute = 1;
 						}
 					}
-					if (dictionary.ContainsKey(meshBoundarySegment.End))
+					if (segmentsByNode.ContainsKey(meshBoundarySegment.End))
 					{
-						dictionary[meshBoundarySegment.End].Add(meshBoundarySegment);
+						segmentsByNode[meshBoundarySegment.End].Add(meshBoundarySegment);
 						continue;
 					}
-					list2 = new List<IMeshSegment>(2)
-					{
-						meshBoundarySegment
-					};
-					dictionary.Add(meshBoundarySegment.End, list2);
+					segmentsByNode.Add(meshBoundarySegment.End, new List<IMeshSegment>(2) { meshBoundarySegment });
 					if (meshBoundarySegment.End.Attribute == 0)
 					{
 						meshBoundarySegment.End.Attribute = 1;
@@ -383,27 +347,27 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 				// Each walk assumes every boundary node has exactly two segments; a node touching
 				// more or fewer, such as where loops meet at one vertex, throws on index or key
 				// lookup.
-				while (dictionary.Count > 0)
+				while (segmentsByNode.Count > 0)
 				{
-					List<IMeshNode> list3 = new List<IMeshNode>();
-					KeyValuePair<IMeshNode, List<IMeshSegment>> keyValuePair = dictionary.First();
-					IMeshNode meshNode = keyValuePair.Key;
-					IMeshSegment meshSegment = dictionary.First().Value[0];
-					list3.Add(meshNode);
-					dictionary.Remove(meshNode);
-					meshNode = ((!object.ReferenceEquals(meshSegment.Start, meshNode)) ? meshSegment.Start : meshSegment.End);
+					List<IMeshNode> loop = new List<IMeshNode>();
+					KeyValuePair<IMeshNode, List<IMeshSegment>> start = segmentsByNode.First();
+					IMeshNode meshNode = start.Key;
+					IMeshSegment meshSegment = start.Value[0];
+					loop.Add(meshNode);
+					segmentsByNode.Remove(meshNode);
+					meshNode = !ReferenceEquals(meshSegment.Start, meshNode) ? meshSegment.Start : meshSegment.End;
 					// Walks until it returns to the start node, removing visited nodes so each
 					// loop is produced once.
-					while (!object.ReferenceEquals(meshNode, list3[0]))
+					while (!ReferenceEquals(meshNode, loop[0]))
 					{
-						IMeshSegment meshSegment2 = dictionary[meshNode][0];
-						IMeshSegment meshSegment3 = dictionary[meshNode][1];
-						list3.Add(meshNode);
-						dictionary.Remove(meshNode);
-						meshSegment = (object.ReferenceEquals(meshSegment2, meshSegment) ? meshSegment3 : meshSegment2);
-						meshNode = ((!object.ReferenceEquals(meshSegment.Start, meshNode)) ? meshSegment.Start : meshSegment.End);
+						IMeshSegment firstSegment = segmentsByNode[meshNode][0];
+						IMeshSegment secondSegment = segmentsByNode[meshNode][1];
+						loop.Add(meshNode);
+						segmentsByNode.Remove(meshNode);
+						meshSegment = ReferenceEquals(firstSegment, meshSegment) ? secondSegment : firstSegment;
+						meshNode = !ReferenceEquals(meshSegment.Start, meshNode) ? meshSegment.Start : meshSegment.End;
 					}
-					MeshDomainPeripheryNodes.Add(list3);
+					MeshDomainPeripheryNodes.Add(loop);
 				}
 			}
 		}
@@ -416,82 +380,80 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 		/// </summary>
 		public void CreateQuadrangleMeshFromDfs2(double lowerLeftPointX, double lowerLeftPointY, int nx, int ny, double dx, double dy, double rotation, float fDelVal, float[] Arr)
 		{
-			List<IMeshNode> list = new List<IMeshNode>();
-			rotation = rotation * System.Math.PI / 180.0;
+			List<IMeshNode> nodes = new List<IMeshNode>();
+			rotation = rotation * Math.PI / 180.0;
 			for (int i = 0; i <= ny; i++)
 			{
 				for (int j = 0; j <= nx; j++)
 				{
-					double x = (double)j * dx;
-					double num = (double)i * dy;
-					double x2 = num * System.Math.Sin(rotation) + x * System.Math.Cos(rotation) + lowerLeftPointX;
-					double y = num * System.Math.Cos(rotation) - x * System.Math.Sin(rotation) + lowerLeftPointY;
-					double x3 = x2;
-					double y2 = y;
-					double z = (double)Arr[System.Math.Min(i, ny - 1) * nx + System.Math.Min(j, nx - 1)];
+					double x = j * dx;
+					double y = i * dy;
+					double mapX = y * Math.Sin(rotation) + x * Math.Cos(rotation) + lowerLeftPointX;
+					double mapY = y * Math.Cos(rotation) - x * Math.Sin(rotation) + lowerLeftPointY;
+					double z = Arr[Math.Min(i, ny - 1) * nx + Math.Min(j, nx - 1)];
 					// Nodes on the outer edge of the grid get attribute 1, interior nodes 0.
 					int attribute = (j % nx != 0 && i % ny != 0) ? 0 : 1;
-					MeshNode meshNode = new MeshNode(x3, y2, z, attribute);
+					MeshNode meshNode = new MeshNode(mapX, mapY, z, attribute);
 					Nodes.Add(meshNode, meshNode);
-					list.Add(meshNode);
+					nodes.Add(meshNode);
 				}
 			}
-			for (int k = 0; k < ny; k++)
+			for (int i = 0; i < ny; i++)
 			{
-				for (int l = 0; l < nx; l++)
+				for (int j = 0; j < nx; j++)
 				{
-					int index = k * (nx + 1) + l;
-					int index2 = k * (nx + 1) + l + 1;
-					int index3 = (k + 1) * (nx + 1) + l;
-					int index4 = (k + 1) * (nx + 1) + l + 1;
+					int lowerLeft = i * (nx + 1) + j;
+					int lowerRight = i * (nx + 1) + j + 1;
+					int upperLeft = (i + 1) * (nx + 1) + j;
+					int upperRight = (i + 1) * (nx + 1) + j + 1;
 					MeshElement meshElement = new MeshElement(4);
-					meshElement.Nodes[0] = list[index];
-					meshElement.Nodes[1] = list[index2];
-					meshElement.Nodes[2] = list[index4];
+					meshElement.Nodes[0] = nodes[lowerLeft];
+					meshElement.Nodes[1] = nodes[lowerRight];
+					meshElement.Nodes[2] = nodes[upperRight];
 					// Corners go counter-clockwise in unrotated space: lower-left, lower-right,
 					// upper-right, upper-left.
-					meshElement.Nodes[3] = list[index3];
-					PureAddElemt(meshElement);
+					meshElement.Nodes[3] = nodes[upperLeft];
+					PureAddElement(meshElement);
 					meshElement.Id = 0;
 				}
 			}
 			// Interior nodes get the mean of the four cells around them and edge nodes the mean of
 			// their two cells; corners are handled below.
-			for (int m = 0; m <= ny; m++)
+			for (int i = 0; i <= ny; i++)
 			{
-				for (int n = 0; n <= nx; n++)
+				for (int j = 0; j <= nx; j++)
 				{
-					bool flag = m % ny == 0;
-					bool flag2 = n % nx == 0;
-					if (!flag2 && !flag)
+					bool onFirstOrLastRow = i % ny == 0;
+					bool onFirstOrLastColumn = j % nx == 0;
+					if (!onFirstOrLastColumn && !onFirstOrLastRow)
 					{
-						float num2 = Arr[(m - 1) * nx + n - 1];
-						float num3 = Arr[(m - 1) * nx + n];
-						float num4 = Arr[m * nx + n - 1];
-						float num5 = Arr[m * nx + n];
-						list[m * (nx + 1) + n].Z = (double)((num2 + num3 + num4 + num5) / 4f);
+						float lowerLeftCell = Arr[(i - 1) * nx + j - 1];
+						float lowerRightCell = Arr[(i - 1) * nx + j];
+						float upperLeftCell = Arr[i * nx + j - 1];
+						float upperRightCell = Arr[i * nx + j];
+						nodes[i * (nx + 1) + j].Z = (lowerLeftCell + lowerRightCell + upperLeftCell + upperRightCell) / 4f;
 					}
-					else if (flag2 && !flag)
+					else if (onFirstOrLastColumn && !onFirstOrLastRow)
 					{
-						float num6 = Arr[System.Math.Min(n, nx - 1) + (m - 1) * nx];
-						float num7 = Arr[System.Math.Min(n, nx - 1) + m * nx];
-						list[m * (nx + 1) + n].Z = (double)((num6 + num7) / 2f);
+						float lowerCell = Arr[Math.Min(j, nx - 1) + (i - 1) * nx];
+						float upperCell = Arr[Math.Min(j, nx - 1) + i * nx];
+						nodes[i * (nx + 1) + j].Z = (lowerCell + upperCell) / 2f;
 					}
-					else if (!flag2 && flag)
+					else if (!onFirstOrLastColumn && onFirstOrLastRow)
 					{
-						float num8 = Arr[n - 1 + System.Math.Min(m, ny - 1) * nx];
-						float num9 = Arr[n + System.Math.Min(m, ny - 1) * nx];
-						list[m * (nx + 1) + n].Z = (double)((num8 + num9) / 2f);
+						float leftCell = Arr[j - 1 + Math.Min(i, ny - 1) * nx];
+						float rightCell = Arr[j + Math.Min(i, ny - 1) * nx];
+						nodes[i * (nx + 1) + j].Z = (leftCell + rightCell) / 2f;
 					}
 				}
 			}
 			// Corner Z is chosen so the mean of the cell's four corner values equals the cell
 			// value. For a cell of 10 with other corners 9, 11 and 12, the corner is 40-32=8.
 			// Needs nx and ny of at least 2, or the corner equations overlap.
-			list[0].Z = Arr[0] * 4f - list[1].Z - list[nx + 1].Z - list[nx + 2].Z;
-			list[nx].Z = Arr[nx - 1] * 4f - list[nx - 1].Z - list[2 * nx].Z - list[2 * nx + 1].Z;
-			list[ny * (nx + 1)].Z = Arr[(ny - 1) * nx] * 4f - list[ny * (nx + 1) + 1].Z - list[(ny - 1) * (nx + 1)].Z - list[(ny - 1) * (nx + 1) + 1].Z;
-			list[(ny + 1) * (nx + 1) - 1].Z = Arr[ny * nx - 1] * 4f - list[(ny + 1) * (nx + 1) - 2].Z - list[ny * (nx + 1) - 2].Z - list[ny * (nx + 1) - 1].Z;
+			nodes[0].Z = Arr[0] * 4f - nodes[1].Z - nodes[nx + 1].Z - nodes[nx + 2].Z;
+			nodes[nx].Z = Arr[nx - 1] * 4f - nodes[nx - 1].Z - nodes[2 * nx].Z - nodes[2 * nx + 1].Z;
+			nodes[ny * (nx + 1)].Z = Arr[(ny - 1) * nx] * 4f - nodes[ny * (nx + 1) + 1].Z - nodes[(ny - 1) * (nx + 1)].Z - nodes[(ny - 1) * (nx + 1) + 1].Z;
+			nodes[(ny + 1) * (nx + 1) - 1].Z = Arr[ny * nx - 1] * 4f - nodes[(ny + 1) * (nx + 1) - 2].Z - nodes[ny * (nx + 1) - 2].Z - nodes[ny * (nx + 1) - 1].Z;
 			UpdateInternals();
 		}
 
@@ -499,14 +461,13 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 		/// Registers the element with each of its nodes before adding it, so ConnectedElements
 		/// stays consistent with Elements.
 		/// </summary>
-		private void PureAddElemt(MeshElement pEle)
+		private void PureAddElement(MeshElement element)
 		{
-			IMeshNode[] nodes = pEle.Nodes;
-			foreach (MeshNode meshNode in nodes)
+			foreach (IMeshNode node in element.Nodes)
 			{
-				meshNode.ConnectedElements.Add(pEle);
+				node.ConnectedElements.Add(element);
 			}
-			Elements.Add(pEle, pEle);
+			Elements.Add(element, element);
 		}
 
 		/// <summary>
@@ -521,11 +482,11 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 				pfsAddSection(hFile, "MESH");
 				pfsAddKeyword(hFile, "Data", 0);
 				pfsAddKeyword(hFile, "Nodes", 0);
-				pfsAddKeyword(hFile, "Max_Node_Count", 500000);
+				pfsAddKeyword(hFile, "Max_Node_Count", MaxNNodesInFile);
 				pfsAddKeyword(hFile, "Elements", 0);
-				pfsAddKeyword(hFile, "Max_Element_Count", 500000);
+				pfsAddKeyword(hFile, "Max_Element_Count", MaxNElementsInFile);
 				pfsAddKeyword(hFile, "Segments", 0);
-				pfsAddKeyword(hFile, "Max_Segment_Count", 500000);
+				pfsAddKeyword(hFile, "Max_Segment_Count", MaxNSegmentsInFile);
 				pfsEndSection(hFile);
 				return;
 			}
@@ -534,88 +495,78 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshData
 			// Index.
 			UpdateInternals();
 			pfsAddKeyword(hFile, "Node_Count", Nodes.Count);
-			pfsAddKeyword(hFile, "Max_Node_Count", 500000);
+			pfsAddKeyword(hFile, "Max_Node_Count", MaxNNodesInFile);
 			pfsAddKeyword(hFile, "Element_Count", Elements.Count);
-			pfsAddKeyword(hFile, "Max_Element_Count", 500000);
+			pfsAddKeyword(hFile, "Max_Element_Count", MaxNElementsInFile);
 			pfsAddKeyword(hFile, "Segment_Count", ArcEdgeSegments.Count);
-			pfsAddKeyword(hFile, "Max_Segment_Count", 500000);
+			pfsAddKeyword(hFile, "Max_Segment_Count", MaxNSegmentsInFile);
 			pfsAddKeyword(hFile, "Tri_Point_Count", NoTriNodes);
 			pfsAddKeyword(hFile, "Tri_Element_Count", NoTriElements);
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int index = 0;
+			int chunkNumber = 0;
+			int inChunk = 0;
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-			string keyword;
-			IMeshNode value;
-			foreach (KeyValuePair<IMeshNode, IMeshNode> node in Nodes)
+			foreach (IMeshNode node in Nodes.Values)
 			{
-				value = node.Value;
-				value.Index = num;
-				stringBuilder.AppendFormat(invariantCulture, "{0} {1} {2} {3} {4} ", num, value.X, value.Y, value.Z, value.Attribute);
-				num3++;
-				if (num3 == 500000 || num == Nodes.Count - 1)
+				node.Index = index;
+				stringBuilder.AppendFormat(invariantCulture, "{0} {1} {2} {3} {4} ", index, node.X, node.Y, node.Z, node.Attribute);
+				inChunk++;
+				if (inChunk == MaxNNodesInFile || index == Nodes.Count - 1)
 				{
-					num2++;
-					keyword = string.Format("Nodes_{0}", num2);
-					pfsAddKeyword(hFile, keyword, stringBuilder.ToString());
+					chunkNumber++;
+					pfsAddKeyword(hFile, string.Format("Nodes_{0}", chunkNumber), stringBuilder.ToString());
 					stringBuilder.Clear();
-					num3 = 0;
+					inChunk = 0;
 				}
-				num++;
+				index++;
 			}
-			bool flag = PolygonIndex != null;
-			num = 0;
-			num2 = 0;
-			num3 = 0;
-			IMeshElement value2;
-			IMeshNode[] array;
-			foreach (KeyValuePair<IMeshElement, IMeshElement> element in Elements)
+			bool hasPolygonIndex = PolygonIndex != null;
+			index = 0;
+			chunkNumber = 0;
+			inChunk = 0;
+			foreach (IMeshElement element in Elements.Values)
 			{
-				value2 = element.Value;
-				array = value2.Nodes;
-				int num4 = value2.Nodes.Length;
-				stringBuilder.Append(num4 + " " + num + " ");
-				for (int i = 0; i < num4; i++)
+				int nodeCount = element.Nodes.Length;
+				stringBuilder.Append(nodeCount + " " + index + " ");
+				for (int i = 0; i < nodeCount; i++)
 				{
-					stringBuilder.Append(((MeshNode)array[i]).Index + " ");
+					stringBuilder.Append(element.Nodes[i].Index + " ");
 				}
 				// Each element ends with its own Index and a polygon index, or -1 when
 				// PolygonIndex is null; PolygonIndex must have an entry for every element in
 				// enumeration order.
-				stringBuilder.Append(value2.Index + " " + (flag ? PolygonIndex[num] : (-1)) + " ");
-				num3++;
-				if (num3 == 500000 || num == Elements.Count - 1)
+				stringBuilder.Append(element.Index + " " + (hasPolygonIndex ? PolygonIndex[index] : (-1)) + " ");
+				inChunk++;
+				if (inChunk == MaxNElementsInFile || index == Elements.Count - 1)
 				{
-					num2++;
-					keyword = string.Format("Elements_{0}", num2);
-					pfsAddKeyword(hFile, keyword, stringBuilder.ToString());
+					chunkNumber++;
+					pfsAddKeyword(hFile, string.Format("Elements_{0}", chunkNumber), stringBuilder.ToString());
 					stringBuilder.Clear();
-					num3 = 0;
+					inChunk = 0;
 				}
-				num++;
+				index++;
 			}
-			num = 0;
-			num2 = 0;
-			num3 = 0;
+			index = 0;
+			chunkNumber = 0;
+			inChunk = 0;
 			foreach (IMeshSegment arcEdgeSegment in ArcEdgeSegments)
 			{
-				stringBuilder.Append(((MeshNode)arcEdgeSegment.Start).Index + " ");
-				stringBuilder.Append(((MeshNode)arcEdgeSegment.End).Index + " ");
+				stringBuilder.Append(arcEdgeSegment.Start.Index + " ");
+				stringBuilder.Append(arcEdgeSegment.End.Index + " ");
 				stringBuilder.Append(arcEdgeSegment.Index);
-				if (num + 1 != ArcEdgeSegments.Count)
+				if (index + 1 != ArcEdgeSegments.Count)
 				{
 					stringBuilder.Append(" ");
 				}
-				num3++;
-				if (num3 == 500000 || num == ArcEdgeSegments.Count - 1)
+				inChunk++;
+				if (inChunk == MaxNSegmentsInFile || index == ArcEdgeSegments.Count - 1)
 				{
-					num2++;
-					keyword = string.Format("Segments_{0}", num2);
-					pfsAddKeyword(hFile, keyword, stringBuilder.ToString());
+					chunkNumber++;
+					pfsAddKeyword(hFile, string.Format("Segments_{0}", chunkNumber), stringBuilder.ToString());
 					stringBuilder.Clear();
-					num3 = 0;
+					inChunk = 0;
 				}
-				num++;
+				index++;
 			}
 			pfsEndSection(hFile);
 		}
