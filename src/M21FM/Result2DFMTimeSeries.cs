@@ -5,7 +5,6 @@ using LANNOLOR.UndoRedoManager.Interface;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 
 namespace LANNOLOR.Flooding.DataModule.M21FM
@@ -281,13 +280,8 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
 		public Result2DFMTimeSeries(INotificationDelegator parent, string id = null)
 		{
 			this.Parent = parent;
-			string i = id;
-			if (id == null)
-			{
-				// With no id given, a new GUID makes one.
-				i = Guid.NewGuid().ToString();
-			}
-			this.Id = i;
+			// With no id given, a new GUID makes one.
+			this.Id = id ?? Guid.NewGuid().ToString();
 			this._name = ((SimpleList<IResult2DFMTimeSeries>)parent).CreateUniqueName("FMTS_");
 			// This object is passed as both arguments, so the list reports its edits back here and
 			// FireDataContentChanged can tell them apart by reference.
@@ -307,7 +301,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
 		{
 			UndoRedoManager.Instance().Push<string>((string p) => this.PushTransactionEndNotification(p), info, string.Empty);
 			UndoRedoManager.Instance().CurTransaction.TransactionInfo = info;
-			UndoRedoManager.Instance().CurTransaction.TransactionEnd += new EventHandler<UndoEventArgs<string>>(this.OnTransactionEnd);
+			UndoRedoManager.Instance().CurTransaction.TransactionEnd += this.OnTransactionEnd;
 		}
 
 		/// <summary>
@@ -318,7 +312,7 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
 		{
 			this.FireDataContentChanged(this, new FloodingDataChangedEventArgs(FloodingDataChangedAction.Transaction, this, e.Data, null));
 			TypeDescriptor.Refresh(this);
-			UndoRedoManager.Instance().CurTransaction.TransactionEnd -= new EventHandler<UndoEventArgs<string>>(this.OnTransactionEnd);
+			UndoRedoManager.Instance().CurTransaction.TransactionEnd -= this.OnTransactionEnd;
 		}
 
 		/// <summary>
@@ -345,8 +339,8 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
 				}
 				if (object.ReferenceEquals(sender, this._itemTypes))
 				{
-					FloodingDataChangedEventArgs e2 = new FloodingDataChangedEventArgs(FloodingDataChangedAction.Update, sender, "ItemTypes", args);
-					this.Parent.FireDataContentChanged(this, e2);
+					FloodingDataChangedEventArgs e = new FloodingDataChangedEventArgs(FloodingDataChangedAction.Update, sender, "ItemTypes", args);
+					this.Parent.FireDataContentChanged(this, e);
 				}
 			}
 		}
@@ -367,25 +361,25 @@ namespace LANNOLOR.Flooding.DataModule.M21FM
 		public bool ValidateData()
 		{
 			this._validationErrors.Clear();
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			Dictionary<string, string> errors = new Dictionary<string, string>();
 			if (string.IsNullOrEmpty(this._filePath))
 			{
-				dictionary.Add("FilePath", "A dfs file is required.");
+				errors.Add("FilePath", "A dfs file is required.");
 			}
 			if (this._frequency <= 0)
 			{
-				dictionary.Add("Frequency", "Frequency must be greater than 0.");
+				errors.Add("Frequency", "Frequency must be greater than 0.");
 			}
 			// The start and end times are checked only for a Custom period.
 			if (this._period == PeriodType.Custom && this._startTime > this._endTime)
 			{
-				dictionary.Add("StartTime", "Start time can't be greater than end time.");
+				errors.Add("StartTime", "Start time can't be greater than end time.");
 			}
-			if (dictionary.Count > 0)
+			if (errors.Count > 0)
 			{
-				this._validationErrors[this.Id] = dictionary;
+				this._validationErrors[this.Id] = errors;
 			}
-			return dictionary.Count > 0;
+			return errors.Count > 0;
 		}
 	}
 }
