@@ -62,14 +62,14 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             for (int i = 0; i < count; i++)
             {
                 // Block row index times ratio gives the first fine row of the block.
-                int xIndex = (i / coarseNx) * ratio;
+                int firstRow = (i / coarseNx) * ratio;
 
                 // Column within the coarse row times ratio gives the first fine column of the
                 // block.
-                int yInex = (i % coarseNx) * ratio;
+                int firstColumn = (i % coarseNx) * ratio;
 
-                // the first elemenets of the block
-                int value = xIndex * originalNx + yInex;
+                // The first element of the block.
+                int rowStart = firstRow * originalNx + firstColumn;
 
                 float average = 0;
 
@@ -77,13 +77,13 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 {
                     for (int k = 0; k < ratio; k++)
                     {
-                        int curPosition = value + k;
+                        int curPosition = rowStart + k;
 
                         average += BathymetryValues[curPosition];
                     }
 
                     // Moves one fine row down to the next line of the block.
-                    value = value + originalNx;
+                    rowStart = rowStart + originalNx;
                 }
 
                 average = average / (ratio * ratio);
@@ -147,8 +147,6 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
             int xCount = XYCoordinates.Length;
 
-            int singleRowCount = XYCoordinates.Length;
-
             // Corners in ring order: first corner, end of first row, last corner, start of last
             // row.
             WorkArea = new IPoint[4];
@@ -169,7 +167,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 double y1 = XYCoordinates[j].Y;
 
                 double x2 = XYCoordinates[xCount - nx + j].X;
-                double y2 = XYCoordinates[singleRowCount - nx + j].Y;
+                double y2 = XYCoordinates[xCount - nx + j].Y;
 
                 VerticalLines.Add(new LineString(new ICoordinate[] { new Coordinate(x1, y1), new Coordinate(x2, y2) }));
             }
@@ -203,13 +201,13 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             if (CellCenterPoints.Length == 0)
             {
                 PFSDllWrapper.pfsAddSection(hFile, "MESH");
-                PFSDllWrapper.pfsAddKeyword(hFile, "Data", new object[] { 0 });
-                PFSDllWrapper.pfsAddKeyword(hFile, "Nodes", new object[] { 0 });
-                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Node_Count", new object[] { 500000 });
-                PFSDllWrapper.pfsAddKeyword(hFile, "Elements", new object[] { 0 });
-                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Element_Count", new object[] { 500000 });
-                PFSDllWrapper.pfsAddKeyword(hFile, "Segments", new object[] { 0 });
-                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Segment_Count", new object[] { 500000 });
+                PFSDllWrapper.pfsAddKeyword(hFile, "Data", 0);
+                PFSDllWrapper.pfsAddKeyword(hFile, "Nodes", 0);
+                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Node_Count", MaxNNodesInFile);
+                PFSDllWrapper.pfsAddKeyword(hFile, "Elements", 0);
+                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Element_Count", MaxNElementsInFile);
+                PFSDllWrapper.pfsAddKeyword(hFile, "Segments", 0);
+                PFSDllWrapper.pfsAddKeyword(hFile, "Max_Segment_Count", MaxNSegmentsInFile);
                 PFSDllWrapper.pfsEndSection(hFile);
 
                 return;
@@ -221,19 +219,19 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             // across.
             int numberOfElement = (VerticalLines.Count - 2) * (HorizantalLines.Count - 2);
             PFSDllWrapper.pfsAddSection(hFile, "MESH");
-            PFSDllWrapper.pfsAddKeyword(hFile, "Node_Count", new object[] { numberOfNode });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Node_Count", new object[] { 500000 });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Element_Count", new object[] { numberOfElement });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Element_Count", new object[] { 500000 });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Segment_Count", new object[] { 0 });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Segment_Count", new object[] { 500000 });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Tri_Point_Count", new object[] { numberOfNode });
-            PFSDllWrapper.pfsAddKeyword(hFile, "Tri_Element_Count", new object[] { numberOfNode });
+            PFSDllWrapper.pfsAddKeyword(hFile, "Node_Count", numberOfNode);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Node_Count", MaxNNodesInFile);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Element_Count", numberOfElement);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Element_Count", MaxNElementsInFile);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Segment_Count", 0);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Max_Segment_Count", MaxNSegmentsInFile);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Tri_Point_Count", numberOfNode);
+            PFSDllWrapper.pfsAddKeyword(hFile, "Tri_Element_Count", numberOfNode);
 
             int count = 0;
             int currentArrayName = 0;
             int currentRead = 0;
-            CultureInfo CI = CultureInfo.InvariantCulture;
+            CultureInfo invariantCulture = CultureInfo.InvariantCulture;
 
             count = 0;
             for (; count < numberOfNode; count++)
@@ -241,15 +239,15 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 Position2D item = CellCenterPoints[count];
                 // Each node is written as index, x, y and two zeros, formatted with the invariant
                 // culture so the decimal separator is always a point.
-                sb.AppendFormat(CI, "{0} {1} {2} {3} {4} ", count, item.X, item.Y, 0, 0);
+                sb.AppendFormat(invariantCulture, "{0} {1} {2} {3} {4} ", count, item.X, item.Y, 0, 0);
                 currentRead++;
                 // Text is split into keywords Nodes_1, Nodes_2 and so on every 500000 entries, and
                 // the final partial group is flushed at the last node.
-                if (currentRead == 500000 || count == numberOfNode - 1)
+                if (currentRead == MaxNNodesInFile || count == numberOfNode - 1)
                 {
                     currentArrayName++;
                     string keyword = string.Format("Nodes_{0}", currentArrayName);
-                    PFSDllWrapper.pfsAddKeyword(hFile, keyword, new object[] { sb.ToString() });
+                    PFSDllWrapper.pfsAddKeyword(hFile, keyword, sb.ToString());
                     sb.Clear();
                     currentRead = 0;
                 }
@@ -277,21 +275,21 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                     int nextP = j * (numberOfColumn + 1) + i + 1;
                     sb.Append(nextP + " ");
 
-                    int TriangleP = (j + 1) * (numberOfColumn + 1) + (i + 1);
-                    sb.Append(TriangleP + " ");
+                    int nextAboveP = (j + 1) * (numberOfColumn + 1) + (i + 1);
+                    sb.Append(nextAboveP + " ");
 
-                    int TriangleP2 = (j + 1) * (numberOfColumn + 1) + i;
-                    sb.Append(TriangleP2 + " ");
+                    int aboveP = (j + 1) * (numberOfColumn + 1) + i;
+                    sb.Append(aboveP + " ");
                     sb.Append(count + " " + (-1) + " ");
 
                     currentRead ++;
                     // Elements are chunked into Elements_N keywords in the same way as the nodes.
                     // The final flush depends on count reaching numberOfElement - 1.
-                    if (currentRead == 500000 || count == numberOfElement - 1)
+                    if (currentRead == MaxNElementsInFile || count == numberOfElement - 1)
                     {
                         currentArrayName++;
                         string keyword = string.Format("Elements_{0}", currentArrayName);
-                        PFSDllWrapper.pfsAddKeyword(hFile, keyword, new object[] { sb.ToString() });
+                        PFSDllWrapper.pfsAddKeyword(hFile, keyword, sb.ToString());
                         sb.Clear();
                         currentRead = 0;
                     }
