@@ -392,7 +392,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
         /// Replaces all four lookup arrays together, so a caller sees either the old sizes or the
         /// new sizes on all of them.
         /// </summary>
-        private void _CheckBuffers(int nXPoints, int nYPoints)
+        private void CheckBuffers(int nXPoints, int nYPoints)
         {
             if (XiLookup == null ||
                 XjLookup == null ||
@@ -429,23 +429,23 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             _dAx = -_easting * _unitVectors[1].Y + _northing * _unitVectors[1].X;
             _dAy = -_northing * _unitVectors[0].X + _easting * _unitVectors[0].Y;
 
-            double fUcEastingGrid, fUrNorthingGrid;
+            double fUrEastingGrid, fUrNorthingGrid;
             // The axes and offsets above must be set first, because this call uses them to place
             // the upper-right corner in cell units.
-            TransformToGridCoords(_upperRightEasting, _upperRightNorthing, out fUcEastingGrid, out fUrNorthingGrid);
-            if (double.IsNaN(fUcEastingGrid) || double.IsNaN(fUrNorthingGrid) || fUcEastingGrid <= 0 || fUrNorthingGrid <= 0)
+            TransformToGridCoords(_upperRightEasting, _upperRightNorthing, out fUrEastingGrid, out fUrNorthingGrid);
+            if (double.IsNaN(fUrEastingGrid) || double.IsNaN(fUrNorthingGrid) || fUrEastingGrid <= 0 || fUrNorthingGrid <= 0)
             {
                 _isGridValid = false;
                 return false;
             }
             // Trimming before Ceiling keeps a value such as 10.0000000001 from becoming an extra
             // column.
-            fUcEastingGrid = MathBasics.TrimDouble(fUcEastingGrid);
+            fUrEastingGrid = MathBasics.TrimDouble(fUrEastingGrid);
             fUrNorthingGrid = MathBasics.TrimDouble(fUrNorthingGrid);
 
             // Rounds a partial cell up to a whole one. Example: a corner 95 m along X with 10 m
             // cells gives 9.5, rounded up to 10 cells, so 11 points.
-            var pointsX = (int)Math.Ceiling(fUcEastingGrid) + 1;
+            var pointsX = (int)Math.Ceiling(fUrEastingGrid) + 1;
             var pointsY = (int)Math.Ceiling(fUrNorthingGrid) + 1;
             // XPoints and YPoints always hold the coarse count, even when the lookups below are
             // built for the fine grid.
@@ -478,25 +478,25 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 cellXSpacing = _cellXSpacing / _coarseFineCellSpacingRatio;
                 cellYSpacing = _cellYSpacing / _coarseFineCellSpacingRatio;
             }
-            _CheckBuffers(pointsX, pointsY);
-            // Always false after _CheckBuffers has just sized the arrays.
+            CheckBuffers(pointsX, pointsY);
+            // Always false after CheckBuffers has just sized the arrays.
             if (XiLookup.Length != pointsX || XjLookup.Length != pointsY || YiLookup.Length != pointsX || YjLookup.Length != pointsY) { _isGridValid = false; return false; }
 
-            double tmp1 = cellXSpacing * _unitVectors[0].X;
-            double tmp2 = cellYSpacing * _unitVectors[1].X;
-            double tmp3 = cellXSpacing * _unitVectors[0].Y;
-            double tmp4 = cellYSpacing * _unitVectors[1].Y;
+            double columnStepX = cellXSpacing * _unitVectors[0].X;
+            double rowStepX = cellYSpacing * _unitVectors[1].X;
+            double columnStepY = cellXSpacing * _unitVectors[0].Y;
+            double rowStepY = cellYSpacing * _unitVectors[1].Y;
 
             for (var j = 0; j < pointsX; j++)
             {
-                XiLookup[j] = _easting + j * tmp1;
-                YiLookup[j] = _northing + j * tmp3;
+                XiLookup[j] = _easting + j * columnStepX;
+                YiLookup[j] = _northing + j * columnStepY;
             }
 
             for (var k = 0; k < pointsY; k++)
             {
-                XjLookup[k] = k * tmp2;
-                YjLookup[k] = k * tmp4;
+                XjLookup[k] = k * rowStepX;
+                YjLookup[k] = k * rowStepY;
             }
 
             _isGridValid = true;
@@ -582,15 +582,14 @@ namespace LANNOLOR.Flooding.DataModule.Grid
         }
 
         /// <summary>
-        /// The row and column names are swapped here: k is the column and j the row, and Xout gets
-        /// the column.
+        /// Xout gets the column and Yout the row of a row-major index.
         /// </summary>
         public void IndexToCellCenter(int nIndex, out double Xout, out double Yout)
         {
-            int k = nIndex % XPoints;
-            int j = nIndex / XPoints;
-            Xout = k;
-            Yout = j;
+            int column = nIndex % XPoints;
+            int row = nIndex / XPoints;
+            Xout = column;
+            Yout = row;
         }
 
         /// <summary>
@@ -599,7 +598,6 @@ namespace LANNOLOR.Flooding.DataModule.Grid
         /// </summary>
         public int TransformToBathymetryIndex(double dX, double dY)
         {
-            int nIndex;
             double dValueX, dValueY;
             TransformToBathymetryCoords(dX, dY, out dValueX, out dValueY);
             dValueX /= _cellXSpacing;
@@ -611,8 +609,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 k < 0 || k >= YPoints)
                 return -1;
 
-            nIndex = k * XPoints + j;
-            return nIndex;
+            return k * XPoints + j;
         }
 
         /// <summary>
@@ -645,71 +642,71 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
             // Option 0 puts land a fixed height above the highest bathymetry, for example 10 above
             // a maximum of 3 gives 13; any other option uses LandValue as given.
-            float lambda = (float)_landValue;
+            float landElevation = (float)_landValue;
             if (LandValueOption == 0) //max
             {
-                lambda = (float)_landValueRelative + bathyMax;
+                landElevation = (float)_landValueRelative + bathyMax;
             }
 
             HashSet<int> boundaryBathIndex = BathyIndexOnBoundary(boundaries);
 
             int size = bathyValues.Length;
-            int bcell = XPoints - 1;
+            int cellsPerRow = XPoints - 1;
 
-            int mcell = YPoints - 1;
-            for (int i = 0; i < bcell; i++)
+            int cellRows = YPoints - 1;
+            for (int i = 0; i < cellsPerRow; i++)
             {
                 int j = i;
                 if (!boundaryBathIndex.Contains(j))
                 {
-                    bathyValues[j] = lambda;
+                    bathyValues[j] = landElevation;
                 }
                 // Index of the same column in the last row.
-                int j2 = size - bcell + i;
+                int j2 = size - cellsPerRow + i;
 
                 if (!boundaryBathIndex.Contains(j2))
                 {
-                    bathyValues[j2] = lambda;
+                    bathyValues[j2] = landElevation;
                 }
             }
-            for (int i = 0; i < mcell; i++)
+            for (int i = 0; i < cellRows; i++)
             {
-                int j = i * bcell;
+                int j = i * cellsPerRow;
                 if (!boundaryBathIndex.Contains(j))
                 {
-                    bathyValues[j] = lambda;
+                    bathyValues[j] = landElevation;
                 }
                 // Last cell of row i.
-                int j2 = i * bcell + (bcell - 1);
+                int j2 = i * cellsPerRow + (cellsPerRow - 1);
 
                 if (!boundaryBathIndex.Contains(j2))
                 {
-                    bathyValues[j2] = lambda;
+                    bathyValues[j2] = landElevation;
                 }
             }
 
             if (fineBathyValues != null)
             {
-                int bcellFine = bcell * CoarseFineCellSpacingRatio;
-                // Land cells are found by comparing with lambda, so an interior cell that already
-                // holds exactly that value is copied to the fine grid too.
+                int cellsPerFineRow = cellsPerRow * CoarseFineCellSpacingRatio;
+                // Land cells are found by comparing with landElevation, so an interior cell that
+                // already holds exactly that value is copied to the fine grid too.
                 for (int i = 0; i < bathyValues.Length; i++)
                 {
-                    if (bathyValues[i] == lambda)
+                    if (bathyValues[i] == landElevation)
                     {
-                        // Cell i sits at row i / bcell, column i % bcell; both are scaled by the
-                        // ratio to give the top-left fine cell of its block.
-                        int j = i / bcell * CoarseFineCellSpacingRatio;
-                        int k = i % bcell * CoarseFineCellSpacingRatio;
-                        int index = j * bcellFine + k;
+                        // Cell i sits at row i / cellsPerRow, column i % cellsPerRow; both are scaled
+                        // by the ratio to give the top-left fine cell of its block.
+                        int j = i / cellsPerRow * CoarseFineCellSpacingRatio;
+                        int k = i % cellsPerRow * CoarseFineCellSpacingRatio;
+                        int index = j * cellsPerFineRow + k;
                         for (int j2 = 0; j2 < CoarseFineCellSpacingRatio; j2++)
                         {
                             for (int k2 = 0; k2 < CoarseFineCellSpacingRatio; k2++)
                             {
                                 int index2 = index + k2;
-                                fineBathyValues[index2] = lambda;
+                                fineBathyValues[index2] = landElevation;
                             }
-                            index += bcellFine;
+                            index += cellsPerFineRow;
                         }
                     }
                 }
@@ -723,8 +720,8 @@ namespace LANNOLOR.Flooding.DataModule.Grid
         /// </summary>
         private HashSet<int> BathyIndexOnBoundary(IM21BoundaryList boundaries)
         {
-            var bcell = XPoints - 1;
-            var mcell = YPoints - 1;
+            var cellsPerRow = XPoints - 1;
+            var cellRows = YPoints - 1;
 
             var set = new HashSet<int>();
 
@@ -756,20 +753,20 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 int j1, k1, j2, k2, tmp;
                 TransformToInGridJK(boundary.FromX, boundary.FromY, out j1, out k1);
                 TransformToInGridJK(boundary.ToX, boundary.ToY, out j2, out k2);
-                // mcell - 1 is the last cell row, matching the clamp in TransformToInGridJK.
-                if (!(j1 != j2 && k1 == mcell - 1 && k2 == mcell - 1)) continue;
+                // cellRows - 1 is the last cell row, matching the clamp in TransformToInGridJK.
+                if (!(j1 != j2 && k1 == cellRows - 1 && k2 == cellRows - 1)) continue;
                 if (j1 > j2)
                 {
                     tmp = j1;
                     j1 = j2;
                     j2 = tmp;
                 }
-                int base1 = (mcell - 1) * bcell;
+                int lastRowStart = (cellRows - 1) * cellsPerRow;
                 for (int j = j1; j <= j2; j++)
                 {
-                    if (!set.Contains(base1 + j))
+                    if (!set.Contains(lastRowStart + j))
                     {
-                        set.Add(base1 + j);
+                        set.Add(lastRowStart + j);
                     }
                 }
             }
@@ -779,7 +776,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 int j1, k1, j2, k2, tmp;
                 TransformToInGridJK(boundary.FromX, boundary.FromY, out j1, out k1);
                 TransformToInGridJK(boundary.ToX, boundary.ToY, out j2, out k2);
-                if (!(k1 != k2 && j1 == bcell - 1 && j2 == bcell - 1)) continue;
+                if (!(k1 != k2 && j1 == cellsPerRow - 1 && j2 == cellsPerRow - 1)) continue;
                 if (k1 > k2)
                 {
                     tmp = k1;
@@ -789,10 +786,10 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 for (int k = k1; k <= k2; k++)
                 {
                     // Last cell of row k.
-                    var bID = bcell * (k + 1) - 1;
-                    if (!set.Contains(bID))
+                    var cellIndex = cellsPerRow * (k + 1) - 1;
+                    if (!set.Contains(cellIndex))
                     {
-                        set.Add(bID);
+                        set.Add(cellIndex);
                     }
                 }
             }
@@ -810,10 +807,10 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 }
                 for (int k = k1; k <= k2; k++)
                 {
-                    int bID = bcell * k;
-                    if (!set.Contains(bID))
+                    int cellIndex = cellsPerRow * k;
+                    if (!set.Contains(cellIndex))
                     {
-                        set.Add(bID);
+                        set.Add(cellIndex);
                     }
                 }
             }
@@ -843,8 +840,6 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 YPoints = spatialAxis.YCount + 1;
 
                 var fileInfo = bathymetryFile.FileInfo;
-                var timeAxis = fileInfo.TimeAxis;
-                var numOfTimes = timeAxis.NumberOfTimeSteps;
 
                 _mapProj = fileInfo.Projection.WKTString;
                 double proj_E_orig, proj_N_orig;
@@ -881,11 +876,11 @@ namespace LANNOLOR.Flooding.DataModule.Grid
         /// The ratio is the fine cell count over the coarse cell count along X. Example: 200 fine
         /// cells over 100 coarse gives 2; integer division drops any remainder.
         /// </summary>
-        private void ReadingFineDfs2File(string findGridFilePath)
+        private void ReadingFineDfs2File(string fineGridFilePath)
         {
-            if (string.IsNullOrEmpty(findGridFilePath) || !System.IO.File.Exists(findGridFilePath)) return;
+            if (string.IsNullOrEmpty(fineGridFilePath) || !System.IO.File.Exists(fineGridFilePath)) return;
 
-            var bathymetryFile = DfsFileFactory.Dfs2FileOpen(findGridFilePath);
+            var bathymetryFile = DfsFileFactory.Dfs2FileOpen(fineGridFilePath);
             var spatialAxis = (IDfsAxisEqD2)bathymetryFile.SpatialAxis;
 
             _coarseFineCellSpacingRatio = spatialAxis.XCount / (XPoints - 1);
@@ -922,7 +917,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             builder.DeleteValueFloat = -1e-30f;
             builder.AddCustomBlock(dfsFactory.CreateCustomBlock("Display Settings", new[] { 1f, 0f, 0f }));
             // The land value sits at index 3 of this block; ReadingDfs2File reads it from there.
-            builder.AddCustomBlock(dfsFactory.CreateCustomBlock("M21_Misc", new[] { (float)orientation, -1e-30f, (float)-900, (float)_landValue, 0f, 0f, 0f }));
+            builder.AddCustomBlock(dfsFactory.CreateCustomBlock("M21_Misc", new[] { (float)orientation, -1e-30f, -900f, (float)_landValue, 0f, 0f, 0f }));
             builder.AddDynamicItem("Bathymetry", eumQuantity.Create(eumItem.eumIBedLevel, eumUnit.eumUmeter),
                     DfsSimpleType.Float, DataValueType.Instantaneous);
 
@@ -963,7 +958,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
             builder.SetSpatialAxis(dfsFactory.CreateAxisEqD2(eumUnit.eumUmeter, pointsX, 0, xSpacing, pointsY, 0, ySpacing));
             builder.DeleteValueFloat = -1e-30f;
             builder.AddCustomBlock(dfsFactory.CreateCustomBlock("Display Settings", new[] { 1f, 0f, 0f }));
-            builder.AddCustomBlock(dfsFactory.CreateCustomBlock("M21_Misc", new[] { (double)(float)orientation, -1e-30f, (double)-900, (double)_landValue, 0d, 0d, 0d }));
+            builder.AddCustomBlock(dfsFactory.CreateCustomBlock("M21_Misc", new[] { (double)(float)orientation, -1e-30f, -900d, _landValue, 0d, 0d, 0d }));
             builder.AddDynamicItem("Bathymetry", eumQuantity.Create(eumItem.eumIBedLevel, eumUnit.eumUmeter),
                     DfsSimpleType.Float, DataValueType.Instantaneous);
 
