@@ -387,7 +387,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
       // is itself undoable.
       UndoRedoManager.UndoRedoManager.Instance().Push(item =>
         {
-          UpdateArc(id, (IArc)item);
+          UpdateArc(id, item);
         }, this[id]);
 
       IArc oldArc = this[id];
@@ -528,16 +528,16 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
         // same order it had when written.
         var points = ArcPointList.Keys.ToList();
         arc.First = points[firstIndex];
-        (arc.First as ArcPoint).Arcs.Add(arc);
+        arc.First.Arcs.Add(arc);
         arc.Last = points[lastIndex];
-        (arc.Last as ArcPoint).Arcs.Add(arc);
+        arc.Last.Arcs.Add(arc);
         for (int j = 0; j < verticiesCount; j++)
         {
           IArcPoint vertex = points[int.Parse(tempSegs[startIndex++])];
           if (vertex != null)
           {
             arc.Verticies.Add(vertex);
-            (vertex as ArcPoint).Arcs.Add(arc);
+            vertex.Arcs.Add(arc);
           }
         }
         arc.Attribute = int.Parse(tempSegs[startIndex++]);
