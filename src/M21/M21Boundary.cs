@@ -467,8 +467,8 @@ namespace LANNOLOR.Flooding.DataModule.M21
         /// </summary>
         private void OnTransactionEnd(object sender, UndoRedoManager.Interface.UndoEventArgs<string> e)
         {
-            var fdc = new FloodingDataChangedEventArgs(FloodingDataChangedAction.Refresh, this, e.Data);
-            FireDataContentChanged(this, fdc); TypeDescriptor.Refresh(this);
+            var args = new FloodingDataChangedEventArgs(FloodingDataChangedAction.Refresh, this, e.Data);
+            FireDataContentChanged(this, args); TypeDescriptor.Refresh(this);
 
             // Unsubscribes so the handler runs once per transaction. Without this, handlers from
             // earlier calls would pile up and each would fire again on later transaction ends.

@@ -154,9 +154,9 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshDefinitionData
             if (hSecList == IntPtr.Zero)
                 return;
 
-            var noB = PFSDllWrapper.pfsGetNoKeywords(hSecList);
+            var noPoints = PFSDllWrapper.pfsGetNoKeywords(hSecList);
             // Keywords are read 1-based, matching the file reader's numbering.
-            for (var i = 1; i <= noB; i++)
+            for (var i = 1; i <= noPoints; i++)
             {
                 var arcPoint = new ArcPoint();
                 // The saved index is read back as the key into Map, so callers can resolve stored
