@@ -22,7 +22,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
 
         #endregion
 
-        #region variable1
+        #region settings
 
         #region projection
 
@@ -56,7 +56,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
 
         #endregion
 
-        #region function1
+        #region operations
 
         #region runtime operation
 
@@ -259,7 +259,7 @@ namespace LANNOLOR.Flooding.DataModule.Mesh.MeshInterpolationData
 
         #endregion
 
-        #endregion //function1
+        #endregion //operations
 
 
       
