@@ -145,7 +145,7 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
             #region Update the bounding box
 
-            int xCount = XYCoordinates.Length;
+            int cornerCount = XYCoordinates.Length;
 
             // Corners in ring order: first corner, end of first row, last corner, start of last
             // row.
@@ -155,9 +155,9 @@ namespace LANNOLOR.Flooding.DataModule.Grid
 
             WorkArea[1] = new Point(XYCoordinates[nx - 1].X, XYCoordinates[nx - 1].Y);
 
-            WorkArea[2] = new Point(XYCoordinates[xCount - 1].X, XYCoordinates[xCount - 1].Y);
+            WorkArea[2] = new Point(XYCoordinates[cornerCount - 1].X, XYCoordinates[cornerCount - 1].Y);
 
-            WorkArea[3] = new Point(XYCoordinates[xCount - nx].X, XYCoordinates[xCount - nx].Y);
+            WorkArea[3] = new Point(XYCoordinates[cornerCount - nx].X, XYCoordinates[cornerCount - nx].Y);
 
             // One line per column of corners, running from the first row to the last row.
             VerticalLines = new List<ILineString>(nx);
@@ -166,8 +166,8 @@ namespace LANNOLOR.Flooding.DataModule.Grid
                 double x1 = XYCoordinates[j].X;
                 double y1 = XYCoordinates[j].Y;
 
-                double x2 = XYCoordinates[xCount - nx + j].X;
-                double y2 = XYCoordinates[xCount - nx + j].Y;
+                double x2 = XYCoordinates[cornerCount - nx + j].X;
+                double y2 = XYCoordinates[cornerCount - nx + j].Y;
 
                 VerticalLines.Add(new LineString(new ICoordinate[] { new Coordinate(x1, y1), new Coordinate(x2, y2) }));
             }
